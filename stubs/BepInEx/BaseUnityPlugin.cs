@@ -1,0 +1,29 @@
+// Stand-in for BepInEx's plug-in base class: a MonoBehaviour whose constructor makes the
+// plug-in's log source and its config file <Paths.ConfigPath>/<GUID>.cfg.
+using System;
+using System.IO;
+using System.Reflection;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+using UnityEngine;
+
+namespace BepInEx
+{
+    public abstract class BaseUnityPlugin : MonoBehaviour
+    {
+        protected BaseUnityPlugin()
+        {
+            BepInPlugin info = GetType().GetCustomAttribute<BepInPlugin>();
+            if (info == null)
+            {
+                throw new InvalidOperationException(GetType().FullName + " has no [BepInPlugin] attribute.");
+            }
+            Logger = new ManualLogSource(info.Name);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, info.GUID + ".cfg"), true);
+        }
+
+        protected ManualLogSource Logger { get; }
+
+        public ConfigFile Config { get; }
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for BepInEx's key binding: one main key, down in the frame the engine's input says so.
+using System;
+using UnityEngine;
+
+namespace BepInEx.Configuration
+{
+    public struct KeyboardShortcut
+    {
+        private readonly KeyCode mainKey;
+
+        public KeyboardShortcut(KeyCode mainKey)
+        {
+            this.mainKey = mainKey;
+        }
+
+        public bool IsDown()
+        {
+            return Input.GetKeyDown(mainKey);
+        }
+
+        // The config file stores the key by name, e.g. "F6".
+        public override string ToString()
+        {
+            return mainKey.ToString();
+        }
+
+        internal static bool TryParse(string text, out KeyboardShortcut shortcut)
+        {
+            bool ok = Enum.TryParse(text, true, out KeyCode key);
+            shortcut = new KeyboardShortcut(key);
+            return ok;
+        }
+    }
+}

@@ -1,0 +1,93 @@
+// Stand-in for the game's navigation graphs (RoR2.Navigation.NodeGraph, MapNodeGroup, HullMask,
+// NodeFlags): a list of nodes with positions, flags and the hulls that fit, searched by distance.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace RoR2.Navigation
+{
+    public static class MapNodeGroup
+    {
+        public enum GraphType
+        {
+            Ground,
+            Air,
+        }
+    }
+
+    [Flags]
+    public enum HullMask
+    {
+        None = 0,
+        Human = 1,
+        Golem = 2,
+        BeetleQueen = 4,
+    }
+
+    [Flags]
+    public enum NodeFlags
+    {
+        None = 0,
+        NoCharacterSpawn = 1,
+    }
+
+    public class NodeGraph : UnityEngine.Object
+    {
+        public struct NodeIndex
+        {
+            public readonly int nodeIndex;
+
+            public NodeIndex(int nodeIndex)
+            {
+                this.nodeIndex = nodeIndex;
+            }
+        }
+
+        private struct Node
+        {
+            public Vector3 position;
+            public NodeFlags flags;
+            public HullMask hulls;
+        }
+
+        private readonly List<Node> nodes = new List<Node>();
+
+        internal void AddNode(Vector3 position, NodeFlags flags, HullMask hulls)
+        {
+            nodes.Add(new Node { position = position, flags = flags, hulls = hulls });
+        }
+
+        public List<NodeIndex> FindNodesInRange(Vector3 position, float minRange, float maxRange, HullMask hullMask)
+        {
+            return FindNodesInRangeWithFlagConditions(position, minRange, maxRange, hullMask, NodeFlags.None, NodeFlags.None, false);
+        }
+
+        // Nodes between minRange and maxRange that fit the hull, carry every required flag and no
+        // forbidden one; preventOverhead leaves out nodes steeply above the position.
+        public List<NodeIndex> FindNodesInRangeWithFlagConditions(Vector3 position, float minRange, float maxRange, HullMask hullMask,
+            NodeFlags requiredFlags, NodeFlags forbiddenFlags, bool preventOverhead)
+        {
+            var found = new List<NodeIndex>();
+            for (int i = 0; i < nodes.Count; i++)
+            {
+                Node node = nodes[i];
+                Vector3 offset = node.position - position;
+                float distance = offset.magnitude;
+                bool overhead = preventOverhead && offset.y > new Vector3(offset.x, 0f, offset.z).magnitude;
+                if (distance >= minRange && distance <= maxRange && (node.hulls & hullMask) == hullMask
+                    && (node.flags & requiredFlags) == requiredFlags && (node.flags & forbiddenFlags) == 0 && !overhead)
+                {
+                    found.Add(new NodeIndex(i));
+                }
+            }
+            return found;
+        }
+
+        public bool GetNodePosition(NodeIndex index, out Vector3 position)
+        {
+            bool valid = index.nodeIndex >= 0 && index.nodeIndex < nodes.Count;
+            position = valid ? nodes[index.nodeIndex].position : Vector3.zero;
+            return valid;
+        }
+    }
+}
