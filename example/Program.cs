@@ -62,6 +62,10 @@ internal static class Program
             {
                 Console.WriteLine($"Bad argument for '{words[0]}'.");
             }
+            catch (ArgumentException e)
+            {
+                Console.WriteLine(e.Message);
+            }
             catch (IndexOutOfRangeException)
             {
                 Console.WriteLine($"'{words[0]}' needs more arguments.");
