@@ -96,11 +96,16 @@ namespace UnityEngine
             GuiEvent(EventType.Repaint);
 
             keysDown.Clear();
-            foreach (Object obj in pendingDestroys.ToArray())
+            // An OnDestroy may destroy more; those go in the same frame.
+            while (pendingDestroys.Count > 0)
             {
-                DestroyNow(obj);
+                Object[] batch = pendingDestroys.ToArray();
+                pendingDestroys.Clear();
+                foreach (Object obj in batch)
+                {
+                    DestroyNow(obj);
+                }
             }
-            pendingDestroys.Clear();
         }
 
         private static void GuiEvent(EventType type)
