@@ -62,13 +62,13 @@ internal static class Program
             {
                 Console.WriteLine($"Bad argument for '{words[0]}'.");
             }
-            catch (ArgumentException e)
-            {
-                Console.WriteLine(e.Message);
-            }
             catch (IndexOutOfRangeException)
             {
                 Console.WriteLine($"'{words[0]}' needs more arguments.");
+            }
+            catch (Exception e) when (e is ArgumentException || e is InvalidOperationException)
+            {
+                Console.WriteLine(e.Message);
             }
             PrintChat();
         }
