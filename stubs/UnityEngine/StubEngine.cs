@@ -39,6 +39,7 @@ namespace UnityEngine
             pendingDestroys.Clear();
             keysDown.Clear();
             clickPending = false;
+            MousePosition = Vector2.zero;
             physicsDebt = 0f;
             Time.time = 0f;
             Time.deltaTime = 0f;
