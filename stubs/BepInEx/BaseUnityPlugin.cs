@@ -1,6 +1,5 @@
 // Stand-in for BepInEx's plug-in base class: a MonoBehaviour whose constructor makes the
 // plug-in's log source and its config file <Paths.ConfigPath>/<GUID>.cfg.
-using System;
 using System.IO;
 using System.Reflection;
 using BepInEx.Configuration;
@@ -14,12 +13,8 @@ namespace BepInEx
         protected BaseUnityPlugin()
         {
             BepInPlugin info = GetType().GetCustomAttribute<BepInPlugin>();
-            if (info == null)
-            {
-                throw new InvalidOperationException(GetType().FullName + " has no [BepInPlugin] attribute.");
-            }
             Logger = new ManualLogSource(info.Name);
-            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, info.GUID + ".cfg"), true);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, info.GUID + ".cfg"));
         }
 
         protected ManualLogSource Logger { get; }

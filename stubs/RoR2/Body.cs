@@ -10,7 +10,6 @@ namespace RoR2
     {
         Human,
         Golem,
-        BeetleQueen,
     }
 
     public enum SkillSlot
@@ -28,7 +27,7 @@ namespace RoR2
 
     public class CharacterBody : MonoBehaviour
     {
-        public BodyIndex bodyIndex = BodyIndex.None;
+        public BodyIndex bodyIndex;
         public string subtitleNameToken;
         public Texture portraitIcon;
         public float level = 1f;
@@ -38,7 +37,7 @@ namespace RoR2
         public VehicleSeat currentVehicle;
         // Host: the skin the body was spawned with (its loadout's skin index).
         public uint skinIndex;
-        // Host: the master that spawned this body.
+        // The master that spawned this body.
         public CharacterMaster master;
 
         public HealthComponent healthComponent => GetComponent<HealthComponent>();
@@ -52,13 +51,12 @@ namespace RoR2
 
     public class HealthComponent : MonoBehaviour
     {
-        // Host: the body's health; StubGame.Kill takes it to zero.
+        // Host: the body's health, of 100 at full; StubGame.Kill takes it to zero.
         public float health = 100f;
-        public float fullHealth = 100f;
 
         public bool alive => health > 0f;
 
-        public float combinedHealthFraction => fullHealth > 0f ? Mathf.Clamp01(health / fullHealth) : 0f;
+        public float combinedHealthFraction => health / 100f;
     }
 
     public class SkillLocator : MonoBehaviour
@@ -70,10 +68,6 @@ namespace RoR2
 
         public SkillSlot FindSkillSlot(GenericSkill skill)
         {
-            if (!skill)
-            {
-                return SkillSlot.None;
-            }
             if (skill == primary)
             {
                 return SkillSlot.Primary;
@@ -94,7 +88,6 @@ namespace RoR2
     {
         public enum SkillOverridePriority
         {
-            Default,
             Replacement,
         }
 

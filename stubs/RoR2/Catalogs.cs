@@ -3,7 +3,6 @@
 // answer from the fixed content in StubContent.
 using System.Collections.Generic;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace RoR2
 {
@@ -20,16 +19,17 @@ namespace RoR2
         public Color primaryColor;
         public bool hidden;
         // The expansion (DLC) a player must own and the run must enable; null for the base game.
+        // The local user owns none, so no run enables one.
         internal string requiredExpansion;
 
-        public bool CheckRequiredExpansionEnabled(NetworkUser networkUser = null)
+        public bool CheckRequiredExpansionEnabled(NetworkUser networkUser)
         {
-            return requiredExpansion == null || (Run.instance && Run.instance.IsExpansionEnabled(requiredExpansion));
+            return requiredExpansion == null;
         }
 
         public bool CheckLocalUserHasRequiredEntitlement()
         {
-            return requiredExpansion == null || StubGame.IsOwned(requiredExpansion);
+            return requiredExpansion == null;
         }
     }
 
@@ -47,29 +47,15 @@ namespace RoR2
 
     public static class BodyCatalog
     {
-        private static GameObject Prefab(BodyIndex index)
-        {
-            int i = (int)index;
-            return i >= 0 && i < StubContent.Bodies.Count ? StubContent.Bodies[i] : null;
-        }
-
         public static BodyIndex FindBodyIndex(GameObject bodyPrefab)
         {
             CharacterBody body = bodyPrefab ? bodyPrefab.GetComponent<CharacterBody>() : null;
             return body ? body.bodyIndex : BodyIndex.None;
         }
 
-        public static string GetBodyName(BodyIndex index)
-        {
-            GameObject prefab = Prefab(index);
-            return prefab ? prefab.name : null;
-        }
+        public static string GetBodyName(BodyIndex index) => StubContent.Bodies[(int)index].name;
 
-        public static GenericSkill[] GetBodyPrefabSkillSlots(BodyIndex index)
-        {
-            GameObject prefab = Prefab(index);
-            return prefab ? prefab.GetComponents<GenericSkill>() : null;
-        }
+        public static GenericSkill[] GetBodyPrefabSkillSlots(BodyIndex index) => StubContent.Bodies[(int)index].GetComponents<GenericSkill>();
     }
 
     public class SkinDef : Object
@@ -80,10 +66,7 @@ namespace RoR2
 
     public static class SkinCatalog
     {
-        public static SkinDef[] GetBodySkinDefs(BodyIndex index)
-        {
-            return StubContent.Skins.TryGetValue(index, out SkinDef[] skins) ? skins : new SkinDef[0];
-        }
+        public static SkinDef[] GetBodySkinDefs(BodyIndex index) => StubContent.Skins[index];
 
         public static int GetBodySkinCount(BodyIndex index) => GetBodySkinDefs(index).Length;
     }
@@ -92,7 +75,7 @@ namespace RoR2
     {
         public struct MasterIndex
         {
-            private readonly int value;
+            internal readonly int value;
 
             internal MasterIndex(int value)
             {
@@ -101,16 +84,15 @@ namespace RoR2
 
             public static MasterIndex none => new MasterIndex(-1);
 
-            internal int index => value;
-
             public static bool operator ==(MasterIndex a, MasterIndex b) => a.value == b.value;
 
             public static bool operator !=(MasterIndex a, MasterIndex b) => a.value != b.value;
         }
 
+        // Null for MasterIndex.none, the index of a body without an AI master of its own.
         public static GameObject GetMasterPrefab(MasterIndex index)
         {
-            return index.index >= 0 && index.index < StubContent.Masters.Count ? StubContent.Masters[index.index] : null;
+            return index.value >= 0 ? StubContent.Masters[index.value] : null;
         }
 
         public static GameObject FindMasterPrefab(string name)
@@ -124,7 +106,7 @@ namespace RoR2
             for (int i = 0; i < StubContent.Masters.Count; i++)
             {
                 GameObject body = StubContent.Masters[i].GetComponent<CharacterMaster>().bodyPrefab;
-                if (BodyCatalog.FindBodyIndex(body) == index && index != BodyIndex.None)
+                if (BodyCatalog.FindBodyIndex(body) == index)
                 {
                     return new MasterIndex(i);
                 }
@@ -165,7 +147,7 @@ namespace RoR2
         // The token itself when there is no translation, as the game does.
         public static string GetString(string token)
         {
-            return token != null && StubContent.Strings.TryGetValue(token, out string text) ? text : token;
+            return StubContent.Strings.TryGetValue(token, out string text) ? text : token;
         }
     }
 }

@@ -31,10 +31,11 @@ namespace RoR2.CharacterAI
         public bool fullVision;
         public bool neverRetaliateFriendlies;
         public bool copyLeaderTarget;
-        public float aimVectorDampTime = 0.2f;
-        public float aimVectorMaxSpeed = 30f;
-        public float enemyAttentionDuration = 5f;
-        public SerializableEntityStateType scanState = new SerializableEntityStateType(typeof(Wander));
+        public float aimVectorDampTime;
+        public float aimVectorMaxSpeed;
+        public float enemyAttentionDuration;
+        // Set by the plug-in when it takes a master over, before the master's first step.
+        public SerializableEntityStateType scanState;
 
         public AISkillDriver[] skillDrivers { get; private set; }
         public Target leader { get; private set; }
@@ -60,17 +61,13 @@ namespace RoR2.CharacterAI
         // Combat while the master has a living body, the scan state otherwise.
         private void FixedUpdate()
         {
-            CharacterBody body = master ? master.GetBody() : null;
-            bool alive = body && body.healthComponent && body.healthComponent.alive;
+            CharacterBody body = master.GetBody();
+            bool alive = body && body.healthComponent.alive;
             if (alive)
             {
                 localNavigator.Update(Time.fixedDeltaTime);
             }
-            if (!stateMachine)
-            {
-                return;
-            }
-            Type wanted = alive ? typeof(Combat) : scanState.stateType ?? typeof(Wander);
+            Type wanted = alive ? typeof(Combat) : scanState.stateType;
             if (stateMachine.state == null || stateMachine.state.GetType() != wanted)
             {
                 stateMachine.SetState((EntityState)Activator.CreateInstance(wanted));
@@ -112,26 +109,25 @@ namespace RoR2.CharacterAI
 
         public enum ButtonPressType
         {
-            Hold,
             Abstain,
         }
 
         public string customName;
-        public SkillSlot skillSlot = SkillSlot.None;
+        public SkillSlot skillSlot;
         public bool requireSkillReady;
         public TargetType moveTargetType;
         public float minDistance;
-        public float maxDistance = float.PositiveInfinity;
+        public float maxDistance;
         public bool selectionRequiresTargetLoS;
         public bool activationRequiresTargetLoS;
         public bool activationRequiresAimConfirmation;
-        public MovementType movementType = MovementType.ChaseMoveTarget;
-        public AimType aimType = AimType.AtMoveTarget;
+        public MovementType movementType;
+        public AimType aimType;
         public ButtonPressType buttonPressType;
         public bool ignoreNodeGraph;
         public bool resetCurrentEnemyOnNextDriverSelection;
         public bool noRepeat;
         public bool shouldSprint;
-        public float driverUpdateTimerOverride = -1f;
+        public float driverUpdateTimerOverride;
     }
 }

@@ -37,10 +37,10 @@ namespace RoR2
 
     public class ItemDef : Object
     {
-        public ItemIndex itemIndex = ItemIndex.None;
+        public ItemIndex itemIndex;
         public ItemTier tier;
         public bool hidden;
-        public ItemTag[] tags = new ItemTag[0];
+        public ItemTag[] tags;
 
         public bool ContainsTag(ItemTag tag) => Array.IndexOf(tags, tag) >= 0;
     }
@@ -49,11 +49,7 @@ namespace RoR2
     {
         public static int itemCount => StubContent.Items.Count;
 
-        public static ItemDef GetItemDef(ItemIndex index)
-        {
-            int i = (int)index;
-            return i >= 0 && i < StubContent.Items.Count ? StubContent.Items[i] : null;
-        }
+        public static ItemDef GetItemDef(ItemIndex index) => StubContent.Items[(int)index];
 
         // Host: the index of the item with this name, or None.
         public static ItemIndex FindItemIndex(string name)
@@ -97,15 +93,14 @@ namespace RoR2
 
     public class PickupDef
     {
-        public ItemIndex itemIndex = ItemIndex.None;
+        public ItemIndex itemIndex;
     }
 
     public static class PickupCatalog
     {
         public static PickupDef GetPickupDef(PickupIndex index)
         {
-            ItemDef item = ItemCatalog.GetItemDef((ItemIndex)index.value);
-            return item ? new PickupDef { itemIndex = item.itemIndex } : null;
+            return new PickupDef { itemIndex = (ItemIndex)index.value };
         }
     }
 
@@ -116,24 +111,17 @@ namespace RoR2
 
         private int[] Stacks => stacks ?? (stacks = new int[ItemCatalog.itemCount]);
 
-        private static bool Valid(ItemIndex index) => (int)index >= 0 && (int)index < ItemCatalog.itemCount;
-
-        public int GetItemCountPermanent(ItemIndex index) => Valid(index) ? Stacks[(int)index] : 0;
+        public int GetItemCountPermanent(ItemIndex index) => Stacks[(int)index];
 
         public void GiveItemPermanent(ItemIndex index, int count = 1)
         {
-            if (Valid(index) && count > 0)
-            {
-                Stacks[(int)index] += count;
-            }
+            Stacks[(int)index] += count;
         }
 
+        // No stack goes below zero (the host's part may take more than there is).
         public void RemoveItemPermanent(ItemIndex index, int count = 1)
         {
-            if (Valid(index) && count > 0)
-            {
-                Stacks[(int)index] = Math.Max(0, Stacks[(int)index] - count);
-            }
+            Stacks[(int)index] = Math.Max(0, Stacks[(int)index] - count);
         }
 
         public void AddItemsFrom(Inventory other, Func<ItemIndex, bool> filter)

@@ -5,19 +5,14 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using RoR2.CharacterAI;
-using RoR2.Skills;
 using UnityEngine;
-using UnityEngine.Networking;
 using Object = UnityEngine.Object;
 
 namespace RoR2
 {
     public enum TeamIndex
     {
-        None = -1,
-        Neutral,
         Player,
-        Monster,
     }
 
     public class CharacterMaster : MonoBehaviour
@@ -29,10 +24,9 @@ namespace RoR2
         public static readonly ReadOnlyCollection<CharacterMaster> readOnlyInstancesList = instances.AsReadOnly();
 
         public GameObject bodyPrefab;
-        public bool destroyOnBodyDeath = true;
+        // Every master here is told to stay when its body dies.
+        public bool destroyOnBodyDeath;
         public Loadout loadout;
-        // Host: the team MasterSummon put the master on.
-        public TeamIndex teamIndex = TeamIndex.Monster;
 
         public event Action<CharacterBody> onBodyStart;
 
@@ -40,12 +34,6 @@ namespace RoR2
         private bool extraLifePending;
         private float extraLifeTimer;
         private Vector3 deathPosition;
-        private Quaternion deathRotation;
-
-        static CharacterMaster()
-        {
-            StubEngine.ResetStatics += instances.Clear;
-        }
 
         public bool lostBodyToDeath { get; private set; }
 
@@ -73,7 +61,7 @@ namespace RoR2
         public CharacterBody Respawn(Vector3 footPosition, Quaternion rotation, bool wasRevivedMidStage = false)
         {
             DestroyBody();
-            return SpawnBody(footPosition, rotation);
+            return SpawnBody(footPosition);
         }
 
         public void DestroyBody()
@@ -85,16 +73,12 @@ namespace RoR2
             body = null;
         }
 
-        // A copy of the body prefab at the spot, dressed in the loadout's skin and skills.
-        internal CharacterBody SpawnBody(Vector3 footPosition, Quaternion rotation)
+        // A copy of the body prefab at the spot, dressed in the loadout's skin and skills. Nothing
+        // reads a facing, so none is kept.
+        internal CharacterBody SpawnBody(Vector3 footPosition)
         {
-            if (!bodyPrefab || !bodyPrefab.GetComponent<CharacterBody>())
-            {
-                return null;
-            }
             GameObject bodyObject = Instantiate(bodyPrefab);
             bodyObject.transform.position = footPosition;
-            bodyObject.transform.rotation = rotation;
             body = bodyObject.GetComponent<CharacterBody>();
             body.master = this;
 
@@ -103,12 +87,7 @@ namespace RoR2
             GenericSkill[] slots = bodyObject.GetComponents<GenericSkill>();
             for (int i = 0; i < slots.Length; i++)
             {
-                SkillFamily.Variant[] variants = slots[i].skillFamily ? slots[i].skillFamily.variants : new SkillFamily.Variant[0];
-                uint chosen = loadout.bodyLoadoutManager.GetSkillVariant(index, i);
-                if (chosen < variants.Length)
-                {
-                    slots[i].baseSkill = variants[chosen].skillDef;
-                }
+                slots[i].baseSkill = slots[i].skillFamily.variants[loadout.bodyLoadoutManager.GetSkillVariant(index, i)].skillDef;
             }
 
             lostBodyToDeath = false;
@@ -117,33 +96,24 @@ namespace RoR2
         }
 
         // The body has died: an extra life brings it back after a while, otherwise the master
-        // has lost it (and goes too, unless told to stay).
+        // has lost it.
         internal void OnBodyDeath(CharacterBody deadBody)
         {
-            if (deadBody != body)
-            {
-                return;
-            }
             if (SpendExtraLife(RoR2Content.Items.ExtraLife, RoR2Content.Items.ExtraLifeConsumed)
                 || SpendExtraLife(DLC1Content.Items.ExtraLifeVoid, DLC1Content.Items.ExtraLifeVoidConsumed))
             {
                 extraLifePending = true;
                 extraLifeTimer = ExtraLifeDelay;
                 deathPosition = deadBody.footPosition;
-                deathRotation = deadBody.transform.rotation;
                 return;
             }
             lostBodyToDeath = true;
-            if (destroyOnBodyDeath)
-            {
-                Destroy(gameObject);
-            }
         }
 
         private bool SpendExtraLife(ItemDef life, ItemDef consumed)
         {
             Inventory items = inventory;
-            if (!items || items.GetItemCountPermanent(life.itemIndex) <= 0)
+            if (items.GetItemCountPermanent(life.itemIndex) <= 0)
             {
                 return false;
             }
@@ -162,18 +132,16 @@ namespace RoR2
             if (extraLifeTimer <= 0f)
             {
                 extraLifePending = false;
-                Respawn(deathPosition, deathRotation, true);
+                Respawn(deathPosition, Quaternion.identity, true);
             }
         }
     }
 
     public class MinionOwnership : MonoBehaviour
     {
-        public CharacterMaster ownerMaster { get; private set; }
-
+        // Nothing here reads a minion's owner, so none is kept.
         public void SetOwner(CharacterMaster newOwner)
         {
-            ownerMaster = newOwner;
         }
     }
 
@@ -197,24 +165,13 @@ namespace RoR2
         public Loadout loadout;
         public Action<CharacterMaster> preSpawnSetupCallback;
 
-        // A new master from the prefab, with its body at the position; null off the server.
+        // A new master from the prefab, with its body at the position.
         public CharacterMaster Perform()
         {
-            if (!NetworkServer.active || !masterPrefab || !masterPrefab.GetComponent<CharacterMaster>())
-            {
-                return null;
-            }
             CharacterMaster master = Object.Instantiate(masterPrefab).GetComponent<CharacterMaster>();
-            if (teamIndexOverride.HasValue)
-            {
-                master.teamIndex = teamIndexOverride.Value;
-            }
-            preSpawnSetupCallback?.Invoke(master);
-            if (loadout != null)
-            {
-                master.loadout = loadout;
-            }
-            master.SpawnBody(position, rotation);
+            preSpawnSetupCallback(master);
+            master.loadout = loadout;
+            master.SpawnBody(position);
             return master;
         }
     }
@@ -224,14 +181,9 @@ namespace RoR2
         private static readonly List<PlayerCharacterMasterController> list = new List<PlayerCharacterMasterController>();
         public static readonly ReadOnlyCollection<PlayerCharacterMasterController> instances = list.AsReadOnly();
 
-        static PlayerCharacterMasterController()
-        {
-            StubEngine.ResetStatics += list.Clear;
-        }
-
         public CharacterMaster master => GetComponent<CharacterMaster>();
 
-        // Host: false once the player has left the game.
+        // A player here never leaves the game.
         public bool isConnected = true;
 
         private void Awake()

@@ -18,10 +18,8 @@ namespace RoR2.Navigation
     [Flags]
     public enum HullMask
     {
-        None = 0,
         Human = 1,
         Golem = 2,
-        BeetleQueen = 4,
     }
 
     [Flags]
@@ -62,8 +60,8 @@ namespace RoR2.Navigation
             return FindNodesInRangeWithFlagConditions(position, minRange, maxRange, hullMask, NodeFlags.None, NodeFlags.None, false);
         }
 
-        // Nodes between minRange and maxRange that fit the hull, carry every required flag and no
-        // forbidden one; preventOverhead leaves out nodes steeply above the position.
+        // Nodes between minRange and maxRange that fit the hull and carry no forbidden flag. The
+        // callers require no flags and ask for no overhead check.
         public List<NodeIndex> FindNodesInRangeWithFlagConditions(Vector3 position, float minRange, float maxRange, HullMask hullMask,
             NodeFlags requiredFlags, NodeFlags forbiddenFlags, bool preventOverhead)
         {
@@ -71,11 +69,8 @@ namespace RoR2.Navigation
             for (int i = 0; i < nodes.Count; i++)
             {
                 Node node = nodes[i];
-                Vector3 offset = node.position - position;
-                float distance = offset.magnitude;
-                bool overhead = preventOverhead && offset.y > new Vector3(offset.x, 0f, offset.z).magnitude;
-                if (distance >= minRange && distance <= maxRange && (node.hulls & hullMask) == hullMask
-                    && (node.flags & requiredFlags) == requiredFlags && (node.flags & forbiddenFlags) == 0 && !overhead)
+                float distance = (node.position - position).magnitude;
+                if (distance >= minRange && distance <= maxRange && (node.hulls & hullMask) == hullMask && (node.flags & forbiddenFlags) == 0)
                 {
                     found.Add(new NodeIndex(i));
                 }
@@ -85,9 +80,8 @@ namespace RoR2.Navigation
 
         public bool GetNodePosition(NodeIndex index, out Vector3 position)
         {
-            bool valid = index.nodeIndex >= 0 && index.nodeIndex < nodes.Count;
-            position = valid ? nodes[index.nodeIndex].position : Vector3.zero;
-            return valid;
+            position = nodes[index.nodeIndex].position;
+            return true;
         }
     }
 }

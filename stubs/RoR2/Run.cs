@@ -28,25 +28,12 @@ namespace RoR2
         public List<PickupIndex> availableVoidTier3DropList;
         public List<PickupIndex> availableVoidBossDropList;
 
-        private HashSet<string> enabledExpansions;
-
-        static Run()
-        {
-            StubEngine.ResetStatics += () =>
-            {
-                instance = null;
-                onRunStartGlobal = null;
-                onRunDestroyGlobal = null;
-            };
-        }
-
-        public bool isGameOverServer { get; internal set; }
+        // A stand-in run has no game over.
+        public bool isGameOverServer { get; }
 
         private void Awake()
         {
             instance = this;
-            // The run enables the expansions its host owns.
-            enabledExpansions = StubGame.OwnedExpansions();
             availableTier1DropList = DropList(ItemTier.Tier1);
             availableTier2DropList = DropList(ItemTier.Tier2);
             availableTier3DropList = DropList(ItemTier.Tier3);
@@ -60,27 +47,22 @@ namespace RoR2
 
         private void OnDestroy()
         {
-            if (ReferenceEquals(instance, this))
-            {
-                instance = null;
-            }
+            instance = null;
         }
 
-        // Every visible item of the tier that is not unique to a world.
+        // Every item of the tier (the plug-in itself skips the ones it may not give).
         private static List<PickupIndex> DropList(ItemTier tier)
         {
             var list = new List<PickupIndex>();
             foreach (ItemDef def in StubContent.Items)
             {
-                if (def.tier == tier && !def.hidden && !def.ContainsTag(ItemTag.WorldUnique))
+                if (def.tier == tier)
                 {
                     list.Add(new PickupIndex((int)def.itemIndex));
                 }
             }
             return list;
         }
-
-        internal bool IsExpansionEnabled(string expansion) => enabledExpansions.Contains(expansion);
 
         public GameObject GetTeleportEffectPrefab(GameObject bodyObject) => StubContent.TeleportEffect;
 
@@ -95,15 +77,6 @@ namespace RoR2
 
         public static event Action<Stage> onServerStageBegin;
 
-        static Stage()
-        {
-            StubEngine.ResetStatics += () =>
-            {
-                instance = null;
-                onServerStageBegin = null;
-            };
-        }
-
         private void Awake()
         {
             instance = this;
@@ -111,10 +84,7 @@ namespace RoR2
 
         private void OnDestroy()
         {
-            if (ReferenceEquals(instance, this))
-            {
-                instance = null;
-            }
+            instance = null;
         }
 
         internal static void FireServerStageBegin(Stage stage) => onServerStageBegin?.Invoke(stage);
@@ -133,11 +103,6 @@ namespace RoR2
         internal NodeGraph groundNodes;
         internal NodeGraph airNodes;
 
-        static SceneInfo()
-        {
-            StubEngine.ResetStatics += () => instance = null;
-        }
-
         private void Awake()
         {
             instance = this;
@@ -145,10 +110,7 @@ namespace RoR2
 
         private void OnDestroy()
         {
-            if (ReferenceEquals(instance, this))
-            {
-                instance = null;
-            }
+            instance = null;
         }
 
         public NodeGraph GetNodeGraph(MapNodeGroup.GraphType type)
@@ -187,14 +149,11 @@ namespace RoR2
     {
         public static void TeleportBody(CharacterBody body, Vector3 targetFootPosition, bool forceOutOfVehicle)
         {
-            if (body)
-            {
-                body.transform.position = targetFootPosition;
-            }
+            body.transform.position = targetFootPosition;
         }
     }
 
-    public class NetworkUser : MonoBehaviour
+    public class NetworkUser
     {
     }
 
@@ -213,11 +172,6 @@ namespace RoR2
     public static class LocalUserManager
     {
         internal static LocalUser firstLocalUser;
-
-        static LocalUserManager()
-        {
-            StubEngine.ResetStatics += () => firstLocalUser = null;
-        }
 
         public static LocalUser GetFirstLocalUser() => firstLocalUser;
     }

@@ -18,7 +18,6 @@ namespace RoR2
         internal static readonly List<GameObject> Masters = new List<GameObject>();
         internal static readonly Dictionary<string, string> Strings = new Dictionary<string, string>();
         internal static readonly GameObject TeleportEffect = StubEngine.NewPrefab("TeleportEffect");
-        private static readonly Dictionary<string, SkillDef> SkillDefs = new Dictionary<string, SkillDef>();
 
         static StubContent()
         {
@@ -126,18 +125,14 @@ namespace RoR2
 
         private static BodyIndex BodyOf(string survivor) => Survivors.Find(def => def.cachedName == survivor).bodyPrefab.GetComponent<CharacterBody>().bodyIndex;
 
-        // One skill def per survivor and name; the same name gives the same def.
+        // A skill def named after its survivor and display name.
         private static SkillDef Skill(string survivor, string display)
         {
             string skillName = survivor + new string(System.Array.FindAll(display.ToCharArray(), char.IsLetterOrDigit));
-            if (SkillDefs.TryGetValue(skillName, out SkillDef known))
-            {
-                return known;
-            }
             string token = "SKILL_" + skillName.ToUpperInvariant();
             Strings[token + "_NAME"] = display;
             Strings[token + "_DESC"] = "Uses <style=cIsDamage>" + display + "</style>.";
-            return SkillDefs[skillName] = new SkillDef { name = skillName, skillName = skillName, skillNameToken = token + "_NAME", skillDescriptionToken = token + "_DESC" };
+            return new SkillDef { name = skillName, skillName = skillName, skillNameToken = token + "_NAME", skillDescriptionToken = token + "_DESC" };
         }
 
         private static SurvivorDef Survivor(string name, string display, string subtitle, Color color, string skins, params string[] slots)
@@ -219,24 +214,22 @@ namespace RoR2
             prefab.AddComponent<MinionOwnership>();
             prefab.AddComponent<EntityStateMachine>();
             prefab.AddComponent<BaseAI>();
-            Driver(prefab, "UseSpecial", SkillSlot.Special, AISkillDriver.TargetType.CurrentEnemy, 0f, 30f);
-            Driver(prefab, "UseSecondary", SkillSlot.Secondary, AISkillDriver.TargetType.CurrentEnemy, 0f, 40f);
-            Driver(prefab, "UseUtility", SkillSlot.Utility, AISkillDriver.TargetType.CurrentEnemy, 0f, 20f);
-            Driver(prefab, "UsePrimary", SkillSlot.Primary, AISkillDriver.TargetType.CurrentEnemy, 0f, 60f);
-            Driver(prefab, "ReturnToLeader", SkillSlot.None, AISkillDriver.TargetType.CurrentLeader, 30f, float.PositiveInfinity);
-            Driver(prefab, "ChaseEnemy", SkillSlot.None, AISkillDriver.TargetType.CurrentEnemy, 0f, float.PositiveInfinity);
+            Driver(prefab, "UseSpecial", AISkillDriver.TargetType.CurrentEnemy);
+            Driver(prefab, "UseSecondary", AISkillDriver.TargetType.CurrentEnemy);
+            Driver(prefab, "UseUtility", AISkillDriver.TargetType.CurrentEnemy);
+            Driver(prefab, "UsePrimary", AISkillDriver.TargetType.CurrentEnemy);
+            Driver(prefab, "ReturnToLeader", AISkillDriver.TargetType.CurrentLeader);
+            Driver(prefab, "ChaseEnemy", AISkillDriver.TargetType.CurrentEnemy);
             Masters.Add(prefab);
         }
 
-        private static void Driver(GameObject master, string name, SkillSlot slot, AISkillDriver.TargetType target, float minDistance, float maxDistance)
+        // Of a monster's drivers only the name and the target are read: the plug-in drops those
+        // that follow the leader.
+        private static void Driver(GameObject master, string name, AISkillDriver.TargetType target)
         {
             var driver = master.AddComponent<AISkillDriver>();
             driver.customName = name;
-            driver.skillSlot = slot;
             driver.moveTargetType = target;
-            driver.minDistance = minDistance;
-            driver.maxDistance = maxDistance;
-            driver.buttonPressType = slot == SkillSlot.None ? AISkillDriver.ButtonPressType.Abstain : AISkillDriver.ButtonPressType.Hold;
         }
     }
 }

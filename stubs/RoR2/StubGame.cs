@@ -1,6 +1,5 @@
 // Stand-in for the game's own flow, driven by the host's part (example/ and tests): boot, the
-// lobby, a server run with one local player, stages, pausing, deaths, DLC ownership and client
-// mode. There is no real game loop behind it; each call does what the game would at that moment.
+// lobby, a server run with one local player, stages, pausing, deaths and client mode. There is no real game loop behind it; each call does what the game would at that moment.
 using System;
 using System.Collections.Generic;
 using RoR2.Navigation;
@@ -15,14 +14,12 @@ namespace RoR2
     public static class StubGame
     {
         private static readonly Vector3 SpawnPoint = Vector3.zero;
-        private static readonly HashSet<string> owned = new HashSet<string>();
         private static bool client;
 
         static StubGame()
         {
             StubEngine.ResetStatics += () =>
             {
-                owned.Clear();
                 client = false;
                 NetworkServer.active = false;
                 NetworkClient.active = false;
@@ -46,8 +43,8 @@ namespace RoR2
             var rect = (RectTransform)pointer.transform;
             rect.sizeDelta = new Vector2(32f, 32f);
             rect.pivot = new Vector2(0f, 1f);
-            var texture = new Texture2D(32, 32, TextureFormat.RGBA32, false) { name = "Cursor" };
-            pointer.AddComponent<Image>().sprite = Sprite.Create(texture, new Rect(0f, 0f, 32f, 32f), new Vector2(0f, 1f));
+            var texture = new Texture2D(32, 32, TextureFormat.RGBA32, false);
+            pointer.AddComponent<Image>().sprite = new Sprite { texture = texture, textureRect = new Rect(0f, 0f, 32f, 32f) };
             cursor.pointer = rect;
 
             LocalUserManager.firstLocalUser = new LocalUser();
@@ -74,14 +71,9 @@ namespace RoR2
             GameObject player = Kept("PlayerMaster");
             var master = player.AddComponent<CharacterMaster>();
             master.bodyPrefab = def.bodyPrefab;
-            master.destroyOnBodyDeath = false;
-            master.teamIndex = TeamIndex.Player;
             player.AddComponent<Inventory>();
             player.AddComponent<PlayerCharacterMasterController>();
-            if (LocalUserManager.firstLocalUser != null)
-            {
-                LocalUserManager.firstLocalUser.cachedMaster = master;
-            }
+            LocalUserManager.firstLocalUser.cachedMaster = master;
 
             Run.FireRunStart(run);
             BeginStage();
@@ -106,10 +98,7 @@ namespace RoR2
             int i = 0;
             foreach (PlayerCharacterMasterController player in PlayerCharacterMasterController.instances)
             {
-                if (player.master)
-                {
-                    player.master.Respawn(SpawnPoint + new Vector3(2f * i++, 0f, 0f), Quaternion.identity);
-                }
+                player.master.Respawn(SpawnPoint + new Vector3(2f * i++, 0f, 0f), Quaternion.identity);
             }
             if (NetworkServer.active)
             {
@@ -166,31 +155,14 @@ namespace RoR2
             UpdateNetwork();
         }
 
-        // Host: the body dies. An extra life brings it back at the same spot a little later;
-        // otherwise its master has lost it.
+        // Host: the (living) body dies. An extra life brings it back at the same spot a little
+        // later; otherwise its master has lost it.
         public static void Kill(CharacterBody body)
         {
-            if (!body || !body.healthComponent.alive)
-            {
-                return;
-            }
             body.healthComponent.health = 0f;
-            if (body.master)
-            {
-                body.master.OnBodyDeath(body);
-            }
+            body.master.OnBodyDeath(body);
             Object.Destroy(body.gameObject);
         }
-
-        // Host: the local user now owns this expansion ("DLC1", "DLC2"); runs started afterwards enable it.
-        public static void SetOwned(string expansion)
-        {
-            owned.Add(expansion);
-        }
-
-        internal static bool IsOwned(string expansion) => owned.Contains(expansion);
-
-        internal static HashSet<string> OwnedExpansions() => new HashSet<string>(owned);
 
         private static GameObject Kept(string name)
         {
@@ -207,8 +179,7 @@ namespace RoR2
         }
 
         // A square of nodes around the spawn point, 4 apart: every node fits a human hull, every
-        // other one a golem, every fourth a beetle queen; the row just north of the spawn point
-        // allows no character spawns.
+        // other one a golem; the row just north of the spawn point allows no character spawns.
         private static NodeGraph NodeGrid(string name, float height)
         {
             var graph = new NodeGraph { name = name };
@@ -220,10 +191,6 @@ namespace RoR2
                     if (x % 2 == 0 && z % 2 == 0)
                     {
                         hulls |= HullMask.Golem;
-                    }
-                    if (x % 4 == 0 && z % 4 == 0)
-                    {
-                        hulls |= HullMask.BeetleQueen;
                     }
                     NodeFlags flags = z == 1 ? NodeFlags.NoCharacterSpawn : NodeFlags.None;
                     graph.AddNode(SpawnPoint + new Vector3(4f * x, height, 4f * z), flags, hulls);

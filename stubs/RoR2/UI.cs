@@ -15,11 +15,6 @@ namespace RoR2.UI
         // How many screens want the cursor shown.
         public int cursorOpenerCount;
 
-        static MPEventSystem()
-        {
-            StubEngine.ResetStatics += instances.Clear;
-        }
-
         public bool isCursorVisible => cursorOpenerCount > 0;
 
         private void Awake()
@@ -48,21 +43,13 @@ namespace RoR2.UI
 
         private void Update()
         {
-            if (pointer)
-            {
-                pointer.anchoredPosition = new Vector2(StubEngine.MousePosition.x, Screen.height - StubEngine.MousePosition.y);
-            }
+            pointer.anchoredPosition = new Vector2(StubEngine.MousePosition.x, Screen.height - StubEngine.MousePosition.y);
         }
     }
 
     public class PauseScreenController : MonoBehaviour
     {
         public static readonly List<PauseScreenController> instancesList = new List<PauseScreenController>();
-
-        static PauseScreenController()
-        {
-            StubEngine.ResetStatics += instancesList.Clear;
-        }
 
         private void Awake()
         {

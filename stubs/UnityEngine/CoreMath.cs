@@ -19,13 +19,7 @@ namespace UnityEngine
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
 
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-
-        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-
-        public override string ToString() => $"({x:0.##}, {y:0.##})";
     }
 
     public struct Vector3
@@ -55,34 +49,15 @@ namespace UnityEngine
 
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
 
-        public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-
         public override string ToString() => $"({x:0.0}, {y:0.0}, {z:0.0})";
     }
 
+    // Nothing here reads a rotation (bodies keep no facing), so a rotation holds no value.
     public struct Quaternion
     {
-        public float x;
-        public float y;
-        public float z;
-        public float w;
+        public static Quaternion identity => default;
 
-        public Quaternion(float x, float y, float z, float w)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            this.w = w;
-        }
-
-        public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
-
-        // Only the turn about the up axis: the callers flatten their directions first.
-        public static Quaternion LookRotation(Vector3 forward)
-        {
-            double half = Math.Atan2(forward.x, forward.z) / 2.0;
-            return new Quaternion(0f, (float)Math.Sin(half), 0f, (float)Math.Cos(half));
-        }
+        public static Quaternion LookRotation(Vector3 forward) => default;
     }
 
     public struct Rect
@@ -107,8 +82,6 @@ namespace UnityEngine
         public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
 
         public bool Contains(Vector2 point) => point.x >= x && point.x < xMax && point.y >= y && point.y < yMax;
-
-        public override string ToString() => $"(x:{x:0.#}, y:{y:0.#}, width:{width:0.#}, height:{height:0.#})";
     }
 
     public class RectOffset
@@ -150,9 +123,9 @@ namespace UnityEngine
         public static Color white => new Color(1f, 1f, 1f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
+        // The callers' t is within 0..1.
         public static Color Lerp(Color a, Color b, float t)
         {
-            t = Mathf.Clamp01(t);
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
     }
@@ -179,33 +152,25 @@ namespace UnityEngine
     {
         public static string ToHtmlStringRGB(Color color)
         {
-            int Byte(float v) => (int)Math.Round(Mathf.Clamp01(v) * 255f);
+            int Byte(float v) => (int)Math.Round(v * 255f);
             return $"{Byte(color.r):X2}{Byte(color.g):X2}{Byte(color.b):X2}";
         }
     }
 
-    // Only scale and translation are ever used, so the matrix keeps those and its inverse
-    // divides them out.
+    // Only a positive scale of x and y is ever used, so the matrix keeps that and its inverse
+    // divides it out.
     public struct Matrix4x4
     {
         public float m00;
         public float m11;
-        public float m22;
-        public float m03;
-        public float m13;
-        public float m23;
 
         public static Matrix4x4 identity => Scale(new Vector3(1f, 1f, 1f));
 
-        public static Matrix4x4 Scale(Vector3 scale) => new Matrix4x4 { m00 = scale.x, m11 = scale.y, m22 = scale.z };
+        public static Matrix4x4 Scale(Vector3 scale) => new Matrix4x4 { m00 = scale.x, m11 = scale.y };
 
-        public Matrix4x4 inverse => new Matrix4x4
-        {
-            m00 = 1f / m00, m11 = 1f / m11, m22 = 1f / m22,
-            m03 = -m03 / m00, m13 = -m13 / m11, m23 = -m23 / m22,
-        };
+        public Matrix4x4 inverse => new Matrix4x4 { m00 = 1f / m00, m11 = 1f / m11 };
 
-        public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(m00 * p.x + m03, m11 * p.y + m13, m22 * p.z + m23);
+        public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(m00 * p.x, m11 * p.y, p.z);
     }
 
     public static class Mathf
@@ -231,6 +196,6 @@ namespace UnityEngine
         }
 
         // The upper bound is exclusive, as for the engine's int overload.
-        public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : random.Next(minInclusive, maxExclusive);
+        public static int Range(int minInclusive, int maxExclusive) => random.Next(minInclusive, maxExclusive);
     }
 }

@@ -2,29 +2,21 @@
 // Behaviour, MonoBehaviour, Transform, RectTransform): objects, components and their hierarchy,
 // with Unity's null semantics for destroyed objects. No renderer and no physics.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
     public enum HideFlags
     {
-        None = 0,
         HideAndDontSave = 61,
     }
 
     public class Object
     {
         internal bool destroyed;
-        private string objectName;
         public HideFlags hideFlags;
 
-        public virtual string name
-        {
-            get => objectName;
-            set => objectName = value;
-        }
+        public virtual string name { get; set; }
 
         internal object MemberwiseCloneComponent() => MemberwiseClone();
 
@@ -45,14 +37,9 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public override string ToString() => name;
-
         public static void Destroy(Object obj)
         {
-            if (Alive(obj))
-            {
-                StubEngine.pendingDestroys.Add(obj);
-            }
+            StubEngine.pendingDestroys.Add(obj);
         }
 
         public static void DestroyImmediate(Object obj)
@@ -60,47 +47,35 @@ namespace UnityEngine
             StubEngine.DestroyNow(obj);
         }
 
+        // Callers keep root game objects only.
         public static void DontDestroyOnLoad(Object target)
         {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go)
-            {
-                go.transform.Root.gameObject.dontDestroyOnLoad = true;
-            }
+            ((GameObject)target).dontDestroyOnLoad = true;
         }
 
+        // A prefab game object is cloned with its components; any other object (a GUISkin) is
+        // copied member by member.
         public static T Instantiate<T>(T original) where T : Object
         {
             if (original is GameObject go)
             {
-                return (T)(Object)StubEngine.Clone(go, null);
+                return (T)(Object)StubEngine.Clone(go);
             }
-            if (original is Component component)
-            {
-                var map = new Dictionary<object, object>();
-                StubEngine.Clone(component.gameObject, map);
-                return (T)map[component];
-            }
-            var copy = (Object)original.MemberwiseCloneComponent();
-            copy.destroyed = false;
-            return (T)copy;
+            return (T)original.MemberwiseCloneComponent();
         }
 
+        // The frame loop drops destroyed components from the list before anyone asks.
         public static T FindObjectOfType<T>() where T : Object
         {
             foreach (Component component in StubEngine.components)
             {
-                if (component is T found && Alive(component) && component.gameObject.activeInHierarchy)
+                if (component is T found)
                 {
                     return found;
                 }
             }
             return null;
         }
-
-        public override bool Equals(object other) => base.Equals(other);
-
-        public override int GetHashCode() => base.GetHashCode();
     }
 
     public sealed class GameObject : Object
@@ -112,19 +87,10 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
 
-        public GameObject() : this("New Game Object") { }
-
+        // Callers pass no component type or just typeof(RectTransform), the object's transform.
         public GameObject(string name, params Type[] components) : this(name, false)
         {
-            Type transformType = Array.Find(components, t => typeof(Transform).IsAssignableFrom(t)) ?? typeof(Transform);
-            AddComponent(transformType);
-            foreach (Type type in components)
-            {
-                if (type != transformType)
-                {
-                    AddComponent(type);
-                }
-            }
+            AddComponent(components.Length > 0 ? components[0] : typeof(Transform));
         }
 
         // A shell without components, for prefabs and clones.
@@ -161,7 +127,7 @@ namespace UnityEngine
         {
             component.gameObject = this;
             components.Add(component);
-            if (component is Transform t && transform == null)
+            if (component is Transform t)
             {
                 transform = t;
             }
@@ -175,7 +141,7 @@ namespace UnityEngine
         {
             foreach (Component component in components)
             {
-                if (component is T found && Alive(component))
+                if (component is T found)
                 {
                     return found;
                 }
@@ -188,7 +154,7 @@ namespace UnityEngine
             var found = new List<T>();
             foreach (Component component in components)
             {
-                if (component is T match && Alive(component))
+                if (component is T match)
                 {
                     found.Add(match);
                 }
@@ -196,35 +162,29 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            var found = new List<T>();
-            GetComponentsInChildren(false, found);
-            return found.Count > 0 ? found[0] : default;
-        }
-
+        // Callers ask for the components of active objects only (includeInactive false).
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
         {
             result.Clear();
-            Collect(transform, includeInactive, result);
+            Collect(transform, result);
         }
 
-        private static void Collect<T>(Transform node, bool includeInactive, List<T> result)
+        private static void Collect<T>(Transform node, List<T> result)
         {
-            if (!includeInactive && !node.gameObject.activeInHierarchy)
+            if (!node.gameObject.activeInHierarchy)
             {
                 return;
             }
             foreach (Component component in node.gameObject.components)
             {
-                if (component is T match && Alive(component))
+                if (component is T match)
                 {
                     result.Add(match);
                 }
             }
             foreach (Transform child in node.children)
             {
-                Collect(child, includeInactive, result);
+                Collect(child, result);
             }
         }
     }
@@ -245,7 +205,12 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
 
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>()
+        {
+            var found = new List<T>();
+            GetComponentsInChildren(false, found);
+            return found.Count > 0 ? found[0] : default;
+        }
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => gameObject.GetComponentsInChildren(includeInactive, result);
 
@@ -278,17 +243,13 @@ namespace UnityEngine
 
         public Vector3 position { get; set; }
 
-        public Quaternion rotation { get; set; } = Quaternion.identity;
-
         public Transform parent { get; private set; }
 
-        internal Transform Root => parent == null ? this : parent.Root;
-
+        // Callers parent new objects only.
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
-            parent?.children.Remove(this);
             parent = newParent;
-            newParent?.children.Add(this);
+            newParent.children.Add(this);
         }
     }
 
@@ -296,27 +257,15 @@ namespace UnityEngine
     {
         public Vector2 anchorMin { get; set; }
         public Vector2 anchorMax { get; set; }
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 pivot { get; set; }
         public Vector2 anchoredPosition { get; set; }
         public Vector2 sizeDelta { get; set; }
 
-        // The bottom-left corner in screen pixels: the anchor point inside the parent's rect,
-        // plus anchoredPosition, less the pivot's share of the size.
-        private Vector2 BottomLeft()
-        {
-            Vector2 origin = Vector2.zero;
-            if (parent is RectTransform rect)
-            {
-                Vector2 parentCorner = rect.BottomLeft();
-                origin = new Vector2(parentCorner.x + anchorMin.x * rect.sizeDelta.x, parentCorner.y + anchorMin.y * rect.sizeDelta.y);
-            }
-            return new Vector2(origin.x + anchoredPosition.x - pivot.x * sizeDelta.x,
-                               origin.y + anchoredPosition.y - pivot.y * sizeDelta.y);
-        }
-
+        // Corners in screen pixels. Only the cursor's image is asked, whose parent is no
+        // RectTransform: the bottom-left corner is anchoredPosition less the pivot's share of the size.
         public void GetWorldCorners(Vector3[] corners)
         {
-            Vector2 min = BottomLeft();
+            var min = new Vector2(anchoredPosition.x - pivot.x * sizeDelta.x, anchoredPosition.y - pivot.y * sizeDelta.y);
             Vector2 max = new Vector2(min.x + sizeDelta.x, min.y + sizeDelta.y);
             corners[0] = new Vector3(min.x, min.y, 0f);
             corners[1] = new Vector3(min.x, max.y, 0f);

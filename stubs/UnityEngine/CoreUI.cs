@@ -5,8 +5,6 @@ namespace UnityEngine
     public enum RenderMode
     {
         ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace,
     }
 
     public class Canvas : Behaviour
@@ -31,8 +29,8 @@ namespace UnityEngine.UI
 {
     public class Image : Behaviour
     {
-        public Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
+        public Color color { get; set; }
+        public bool raycastTarget { get; set; }
         public Sprite sprite { get; set; }
         public Canvas canvas => GetComponentInParent<Canvas>();
         public RectTransform rectTransform => transform as RectTransform;

@@ -12,7 +12,6 @@ namespace UnityEngine
 
     public enum TextAnchor
     {
-        UpperLeft,
         MiddleLeft,
         MiddleCenter,
     }
@@ -25,7 +24,6 @@ namespace UnityEngine
 
     public enum TextClipping
     {
-        Overflow,
         Clip,
     }
 
@@ -39,7 +37,7 @@ namespace UnityEngine
             this.screenMouse = screenMouse;
         }
 
-        // The event being handled; null outside OnGUI.
+        // The event being handled.
         public static Event current { get; internal set; }
 
         public EventType type { get; private set; }
@@ -66,8 +64,8 @@ namespace UnityEngine
         public delegate void WindowFunction(int id);
 
         // Kept for the caller to read back; nothing is tinted without a renderer.
-        public static Color color { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
+        public static Color color { get; set; }
+        public static Color backgroundColor { get; set; }
         public static bool enabled { get; set; } = true;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static GUISkin skin { get; set; }
@@ -79,18 +77,12 @@ namespace UnityEngine
 
         public static void DrawTexture(Rect position, Texture image)
         {
-            if (image)
-            {
-                GUIState.Record("Texture", null, position);
-            }
+            GUIState.Record("Texture", null, position);
         }
 
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords, bool alphaBlend)
         {
-            if (image)
-            {
-                GUIState.Record("Texture", null, position);
-            }
+            GUIState.Record("Texture", null, position);
         }
 
         // Nothing drags the window here; a mouse-down on the strip is taken, as a drag start is.

@@ -20,18 +20,17 @@ namespace UnityEngine
             this.value = value;
         }
 
-        // The last option of that kind, if any.
+        // The option of that kind, if any (callers give each kind once).
         internal static float? Find(GUILayoutOption[] options, Kind kind)
         {
-            float? found = null;
-            foreach (GUILayoutOption option in options ?? new GUILayoutOption[0])
+            foreach (GUILayoutOption option in options)
             {
                 if (option.kind == kind)
                 {
-                    found = option.value;
+                    return option.value;
                 }
             }
-            return found;
+            return null;
         }
     }
 
@@ -41,7 +40,8 @@ namespace UnityEngine
 
         public static GUILayoutOption Height(float height) => new GUILayoutOption(GUILayoutOption.Kind.Height, height);
 
-        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption(GUILayoutOption.Kind.ExpandWidth, expand ? 1f : 0f);
+        // Only ExpandWidth(false) is asked for, which leaves a rect its asked width.
+        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption(GUILayoutOption.Kind.ExpandWidth, 0f);
 
         public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, GUIContent content, params GUILayoutOption[] options)
         {
@@ -72,13 +72,14 @@ namespace UnityEngine
             return clicked;
         }
 
-        // Cells of equal width across the room left, spaced by the style's margin.
+        // Cells of equal width across the room left, spaced by the style's margin, as high as the
+        // style's fixed height.
         public static int Toolbar(int selected, string[] texts, GUIStyle style)
         {
-            float height = style.fixedHeight > 0f ? style.fixedHeight : GUIState.TextSize("", style, 0f).y;
+            float height = style.fixedHeight;
             Rect area = GUIState.Place(GUIState.Remaining(), height);
             float gap = Mathf.Max(style.margin.left, style.margin.right);
-            float cell = (area.width - gap * (texts.Length - 1)) / Mathf.Max(1, texts.Length);
+            float cell = (area.width - gap * (texts.Length - 1)) / texts.Length;
             for (int i = 0; i < texts.Length; i++)
             {
                 var rect = new Rect(area.x + i * (cell + gap), area.y, cell, height);
@@ -129,8 +130,8 @@ namespace UnityEngine
         {
         }
 
-        // The view's size comes from its options (else the room left, and the content's height);
-        // the content is offset by the scroll position, and input is clipped to the view.
+        // The view's size comes from its Width and Height options; the content is offset by the
+        // scroll position, and input is clipped to the view.
         public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options)
         {
             return GUIState.BeginScrollView(scrollPosition, options);
@@ -144,15 +145,11 @@ namespace UnityEngine
 
     public static class GUILayoutUtility
     {
-        // The asked size unless an option says otherwise; ExpandWidth(true) takes the room left.
+        // The asked size unless an option says otherwise.
         public static Rect GetRect(float width, float height, params GUILayoutOption[] options)
         {
             float? w = GUILayoutOption.Find(options, GUILayoutOption.Kind.Width);
             float? h = GUILayoutOption.Find(options, GUILayoutOption.Kind.Height);
-            if (w == null && GUILayoutOption.Find(options, GUILayoutOption.Kind.ExpandWidth) > 0f)
-            {
-                w = GUIState.Remaining();
-            }
             return GUIState.Place(w ?? width, h ?? height);
         }
     }

@@ -1,5 +1,5 @@
 // Stand-in for the state behind the Unity engine's immediate-mode GUI: the per-call reset the
-// frame loop does around each OnGUI, an immediate layout engine (groups, windows, scroll views),
+// frame loop does before each OnGUI, an immediate layout engine (groups, windows, scroll views),
 // the mouse and clip transforms, and the screen record that takes the place of a renderer.
 using System;
 using System.Collections.Generic;
@@ -30,8 +30,6 @@ namespace UnityEngine
             public string Kind { get; }
             public string Text { get; }
             public Rect Rect { get; }
-
-            public override string ToString() => Text == null ? $"{Kind} {Rect}" : $"{Kind} \"{Text}\" {Rect}";
         }
     }
 
@@ -42,7 +40,6 @@ namespace UnityEngine
         internal sealed class Group
         {
             internal bool horizontal;
-            internal bool scrollView;
             // Width follows the content: a group with no Width beside other controls.
             internal bool autoWidth;
             // The group's own rect in its parent's coordinates; height < 0 until it is measured.
@@ -69,18 +66,10 @@ namespace UnityEngine
         private static Vector2 origin;
         private static Rect clip = Everything;
 
-        static GUIState()
-        {
-            StubEngine.ResetStatics += () => defaultSkin = null;
-        }
-
-        // Called by the frame loop before each OnGUI call.
+        // Called by the frame loop before each OnGUI call. The caller puts back the GUI state it
+        // changes, so only the skin is set here.
         internal static void BeginOnGUI(EventType type, Vector2 screenMouse)
         {
-            GUI.matrix = Matrix4x4.identity;
-            GUI.color = Color.white;
-            GUI.backgroundColor = Color.white;
-            GUI.enabled = true;
             if (!defaultSkin)
             {
                 defaultSkin = new GUISkin();
@@ -90,17 +79,6 @@ namespace UnityEngine
             clip = Everything;
             groups = new List<Group> { NewRoot(0f, 0f, Screen.width) };
             Event.current = new Event(type, screenMouse);
-        }
-
-        // Called by the frame loop after each OnGUI call.
-        internal static void EndOnGUI()
-        {
-            if (groups.Count != 1)
-            {
-                Console.Error.WriteLine("GUI Error: GUILayout Begin and End calls do not match.");
-            }
-            groups.Clear();
-            Event.current = null;
         }
 
         // Called by the frame loop at the start of each Repaint pass.
@@ -113,7 +91,7 @@ namespace UnityEngine
 
         private static Group NewRoot(float x, float y, float width)
         {
-            return new Group { x = x, y = y, width = width, cursor = y, outer = new Rect(x, y, width, -1f) };
+            return new Group { x = x, y = y, width = width, cursor = y };
         }
 
         // The host's screen point in the current local coordinates.
@@ -149,7 +127,7 @@ namespace UnityEngine
             }
             Vector3 a = GUI.matrix.MultiplyPoint3x4(new Vector3(xMin, yMin, 0f));
             Vector3 b = GUI.matrix.MultiplyPoint3x4(new Vector3(xMax, yMax, 0f));
-            var item = new ScreenRecord.Item(kind, text, new Rect(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Abs(b.x - a.x), Math.Abs(b.y - a.y)));
+            var item = new ScreenRecord.Item(kind, text, new Rect(a.x, a.y, b.x - a.x, b.y - a.y));
             if (index < 0)
             {
                 ScreenRecord.items.Add(item);
@@ -162,7 +140,7 @@ namespace UnityEngine
 
         internal static string Shown(string text, GUIStyle style)
         {
-            return text != null && style.richText ? RichTextTags.Replace(text, "") : text;
+            return style.richText ? RichTextTags.Replace(text, "") : text;
         }
 
         // About 7 px a character and fontSize + 6 a line; word-wrapped text takes more lines
@@ -172,22 +150,21 @@ namespace UnityEngine
             float inner = maxWidth - style.padding.horizontal;
             float widest = 0f;
             int lines = 0;
-            foreach (string line in (Shown(text, style) ?? "").Split('\n'))
+            foreach (string line in Shown(text, style).Split('\n'))
             {
                 float w = line.Length * 7f;
-                int n = style.wordWrap && inner > 0f && w > inner ? (int)Math.Ceiling(w / inner) : 1;
+                int n = style.wordWrap && w > inner ? (int)Math.Ceiling(w / inner) : 1;
                 lines += n;
                 widest = Math.Max(widest, n > 1 ? inner : w);
             }
-            float lineHeight = style.fontSize > 0 ? style.fontSize + 6f : 20f;
-            return new Vector2(widest + style.padding.horizontal, lines * lineHeight);
+            return new Vector2(widest + style.padding.horizontal, lines * (style.fontSize + 6f));
         }
 
         // Room left along a horizontal group, or the width of a vertical one.
         internal static float Remaining()
         {
             Group g = Top;
-            return g.horizontal ? Math.Max(0f, g.x + g.width - g.cursor) : g.width;
+            return g.horizontal ? g.x + g.width - g.cursor : g.width;
         }
 
         // Whether a control without a Width takes the whole width (a vertical group of known width).
@@ -218,14 +195,12 @@ namespace UnityEngine
             Top.cursor += pixels;
         }
 
-        // A text control's rect: options first, then the style's fixed size, then the text.
+        // A text control's rect: options first, then the text.
         internal static Rect PlaceText(string text, GUIStyle style, GUILayoutOption[] options)
         {
-            float? width = GUILayoutOption.Find(options, GUILayoutOption.Kind.Width) ?? (style.fixedWidth > 0f ? style.fixedWidth : (float?)null);
-            float? height = GUILayoutOption.Find(options, GUILayoutOption.Kind.Height) ?? (style.fixedHeight > 0f ? style.fixedHeight : (float?)null);
             float room = Remaining();
-            float w = width ?? (FillsWidth() || GUILayoutOption.Find(options, GUILayoutOption.Kind.ExpandWidth) > 0f ? room : TextSize(text, style, room).x);
-            float h = height ?? TextSize(text, style, w).y;
+            float w = GUILayoutOption.Find(options, GUILayoutOption.Kind.Width) ?? (FillsWidth() ? room : TextSize(text, style, room).x);
+            float h = GUILayoutOption.Find(options, GUILayoutOption.Kind.Height) ?? TextSize(text, style, w).y;
             return Place(w, h);
         }
 
@@ -233,8 +208,8 @@ namespace UnityEngine
         {
             Group parent = Top;
             RectOffset padding = style?.padding ?? new RectOffset();
-            float? width = GUILayoutOption.Find(options, GUILayoutOption.Kind.Width) ?? (style != null && style.fixedWidth > 0f ? style.fixedWidth : (float?)null);
-            float? height = GUILayoutOption.Find(options, GUILayoutOption.Kind.Height) ?? (style != null && style.fixedHeight > 0f ? style.fixedHeight : (float?)null);
+            float? width = GUILayoutOption.Find(options, GUILayoutOption.Kind.Width);
+            float? height = GUILayoutOption.Find(options, GUILayoutOption.Kind.Height);
             bool auto = width == null && !FillsWidth();
             float w = width ?? Remaining();
             float x = parent.horizontal ? parent.cursor : parent.x;
@@ -256,7 +231,7 @@ namespace UnityEngine
 
         internal static void EndGroup(bool horizontal)
         {
-            Group g = Pop(horizontal, false);
+            Group g = Pop();
             RectOffset padding = g.style?.padding ?? new RectOffset();
             float main = g.cursor - (horizontal ? g.x : g.y);
             float w = g.autoWidth ? (horizontal ? main : g.cross) + padding.horizontal : g.outer.width;
@@ -271,14 +246,12 @@ namespace UnityEngine
         internal static Vector2 BeginScrollView(Vector2 scroll, GUILayoutOption[] options)
         {
             Group parent = Top;
-            scroll = new Vector2(Math.Max(0f, scroll.x), Math.Max(0f, scroll.y));
-            float w = GUILayoutOption.Find(options, GUILayoutOption.Kind.Width) ?? Remaining();
-            float h = GUILayoutOption.Find(options, GUILayoutOption.Kind.Height) ?? -1f;
+            float w = GUILayoutOption.Find(options, GUILayoutOption.Kind.Width).Value;
+            float h = GUILayoutOption.Find(options, GUILayoutOption.Kind.Height).Value;
             float x = parent.horizontal ? parent.cursor : parent.x;
             float y = parent.horizontal ? parent.y : parent.cursor;
             var view = new Group
             {
-                scrollView = true,
                 outer = new Rect(x, y, w, h),
                 width = w,
                 savedOrigin = origin,
@@ -286,7 +259,7 @@ namespace UnityEngine
             };
             groups.Add(view);
             // The content is laid out from (0, 0), shown at the view's corner less the scroll.
-            var shown = new Rect(origin.x + x, origin.y + y, w, h >= 0f ? h : 2e7f);
+            var shown = new Rect(origin.x + x, origin.y + y, w, h);
             float xMin = Math.Max(shown.x, clip.x), yMin = Math.Max(shown.y, clip.y);
             clip = new Rect(xMin, yMin, Math.Min(shown.xMax, clip.xMax) - xMin, Math.Min(shown.yMax, clip.yMax) - yMin);
             origin = new Vector2(origin.x + x - scroll.x, origin.y + y - scroll.y);
@@ -295,49 +268,40 @@ namespace UnityEngine
 
         internal static void EndScrollView()
         {
-            Group view = Pop(false, true);
+            Group view = Pop();
             origin = view.savedOrigin;
             clip = view.savedClip;
-            Place(view.outer.width, view.outer.height >= 0f ? view.outer.height : view.cursor);
+            Place(view.outer.width, view.outer.height);
         }
 
-        private static Group Pop(bool horizontal, bool scrollView)
+        private static Group Pop()
         {
-            Group g = groups.Count > 1 ? Top : null;
-            if (g == null || g.horizontal != horizontal || g.scrollView != scrollView)
-            {
-                throw new ArgumentException("GUILayout: Mismatched LayoutGroup.");
-            }
+            Group g = Top;
             groups.RemoveAt(groups.Count - 1);
             return g;
         }
 
         // Runs a window's function in window coordinates: its own layout from the style's
-        // padding, clipped to the window; the height is measured when the asked one is 0.
+        // padding, clipped to the window's Width option; its height is measured.
         internal static Rect Window(int id, Rect rect, GUI.WindowFunction func, GUILayoutOption[] options)
         {
             GUIStyle style = GUI.skin.window;
-            float w = GUILayoutOption.Find(options, GUILayoutOption.Kind.Width) ?? rect.width;
-            float asked = GUILayoutOption.Find(options, GUILayoutOption.Kind.Height) ?? rect.height;
+            float w = GUILayoutOption.Find(options, GUILayoutOption.Kind.Width).Value;
             List<Group> savedGroups = groups;
             Vector2 savedOrigin = origin;
             Rect savedClip = clip;
             int recordIndex = ScreenRecord.items.Count;
 
             origin = new Vector2(origin.x + rect.x, origin.y + rect.y);
-            clip = new Rect(origin.x, origin.y, w, asked > 0f ? asked : 2e7f);
+            clip = new Rect(origin.x, origin.y, w, 2e7f);
             Group root = NewRoot(style.padding.left, style.padding.top, w - style.padding.horizontal);
             groups = new List<Group> { root };
             func(id);
-            if (groups.Count != 1)
-            {
-                throw new ArgumentException("GUILayout: Mismatched LayoutGroup in a window.");
-            }
 
             groups = savedGroups;
             origin = savedOrigin;
             clip = savedClip;
-            var result = new Rect(rect.x, rect.y, w, asked > 0f ? asked : root.cursor + style.padding.bottom);
+            var result = new Rect(rect.x, rect.y, w, root.cursor + style.padding.bottom);
             Record("Style", null, result, recordIndex);
             return result;
         }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's IMGUI look (GUIStyle, GUIStyleState, GUISkin, GUISettings):
-// plain holders of the values the layout reads (padding, font size, fixed sizes, word wrap).
+// plain holders of the values the layout reads (padding, margin, font size, fixed height, word wrap).
 namespace UnityEngine
 {
     public class GUIStyleState
@@ -65,32 +65,33 @@ namespace UnityEngine
             GUIState.Record("Style", null, position);
         }
 
-        private static RectOffset Copy(RectOffset o) => o == null ? null : new RectOffset(o.left, o.right, o.top, o.bottom);
+        private static RectOffset Copy(RectOffset o) => new RectOffset(o.left, o.right, o.top, o.bottom);
     }
 
     public class GUISettings
     {
-        public Color cursorColor = Color.white;
-        public Color selectionColor = new Color(0.5f, 0.5f, 1f, 0.5f);
+        public Color cursorColor;
+        public Color selectionColor;
     }
 
-    // A new skin holds plain default styles; it is the skin every OnGUI call starts with.
+    // The skin every OnGUI call starts with. Its styles are left empty: the plug-in copies the
+    // skin and sets every style of the copy before it lays anything out.
     public class GUISkin : Object
     {
-        public GUIStyle window = new GUIStyle { padding = new RectOffset(8, 8, 20, 8), normal = { textColor = Color.white } };
-        public GUIStyle label = new GUIStyle { wordWrap = true, padding = new RectOffset(2, 2, 2, 2), normal = { textColor = Color.white } };
-        public GUIStyle button = new GUIStyle { alignment = TextAnchor.MiddleCenter, padding = new RectOffset(6, 6, 3, 3), normal = { textColor = Color.white } };
-        public GUIStyle box = new GUIStyle { padding = new RectOffset(4, 4, 4, 4) };
-        public GUIStyle verticalScrollbar = new GUIStyle { fixedWidth = 15 };
-        public GUIStyle verticalScrollbarThumb = new GUIStyle { fixedWidth = 15 };
-        public GUIStyle verticalScrollbarUpButton = new GUIStyle();
-        public GUIStyle verticalScrollbarDownButton = new GUIStyle();
-        public GUIStyle horizontalScrollbar = new GUIStyle { fixedHeight = 15 };
-        public GUIStyle horizontalScrollbarThumb = new GUIStyle { fixedHeight = 15 };
-        public GUIStyle horizontalScrollbarLeftButton = new GUIStyle();
-        public GUIStyle horizontalScrollbarRightButton = new GUIStyle();
-        public GUIStyle scrollView = new GUIStyle();
-        public GUIStyle[] customStyles = new GUIStyle[0];
+        public GUIStyle window;
+        public GUIStyle label;
+        public GUIStyle button;
+        public GUIStyle box;
+        public GUIStyle verticalScrollbar;
+        public GUIStyle verticalScrollbarThumb;
+        public GUIStyle verticalScrollbarUpButton;
+        public GUIStyle verticalScrollbarDownButton;
+        public GUIStyle horizontalScrollbar;
+        public GUIStyle horizontalScrollbarThumb;
+        public GUIStyle horizontalScrollbarLeftButton;
+        public GUIStyle horizontalScrollbarRightButton;
+        public GUIStyle scrollView;
+        public GUIStyle[] customStyles;
 
         public GUISettings settings { get; } = new GUISettings();
     }

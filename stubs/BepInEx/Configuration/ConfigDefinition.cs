@@ -3,25 +3,21 @@ using System;
 
 namespace BepInEx.Configuration
 {
-    public sealed class ConfigDefinition : IEquatable<ConfigDefinition>
+    public sealed class ConfigDefinition
     {
         public ConfigDefinition(string section, string key)
         {
-            Section = section ?? throw new ArgumentNullException(nameof(section));
-            Key = key ?? throw new ArgumentNullException(nameof(key));
+            Section = section;
+            Key = key;
         }
 
         internal string Section { get; }
         internal string Key { get; }
 
-        public bool Equals(ConfigDefinition other)
-        {
-            return !ReferenceEquals(other, null) && Section == other.Section && Key == other.Key;
-        }
-
+        // Equal by section and key, as the file's dictionaries need.
         public override bool Equals(object obj)
         {
-            return Equals(obj as ConfigDefinition);
+            return obj is ConfigDefinition other && Section == other.Section && Key == other.Key;
         }
 
         public override int GetHashCode()
@@ -34,7 +30,7 @@ namespace BepInEx.Configuration
     {
         public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
         {
-            Description = description ?? "";
+            Description = description;
             AcceptableValues = acceptableValues;
         }
 
@@ -45,13 +41,6 @@ namespace BepInEx.Configuration
     // Lets ConfigDescription hold a range of any value type.
     public abstract class AcceptableValueBase
     {
-        internal AcceptableValueBase(Type valueType)
-        {
-            ValueType = valueType;
-        }
-
-        internal Type ValueType { get; }
-
         internal abstract object Clamp(object value);
     }
 
@@ -60,12 +49,8 @@ namespace BepInEx.Configuration
         private readonly T min;
         private readonly T max;
 
-        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
+        public AcceptableValueRange(T minValue, T maxValue)
         {
-            if (minValue.CompareTo(maxValue) > 0)
-            {
-                throw new ArgumentException("minValue must not be greater than maxValue.");
-            }
             min = minValue;
             max = maxValue;
         }

@@ -1,9 +1,8 @@
 // Stand-in for BepInEx's config entry: a typed value that clamps to its range and saves its file
-// when it changes; plus the text form each supported type has in the file.
+// when it is set; plus the text form each type the plug-in binds has in the file.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
+using UnityEngine;
 
 namespace BepInEx.Configuration
 {
@@ -23,12 +22,8 @@ namespace BepInEx.Configuration
         internal ConfigEntry(ConfigFile file, T defaultValue, ConfigDescription description)
         {
             this.file = file;
-            Description = description?.Description ?? "";
+            Description = description?.Description;
             range = description?.AcceptableValues;
-            if (range != null && range.ValueType != typeof(T))
-            {
-                throw new ArgumentException($"A range of {range.ValueType} does not fit a setting of {typeof(T)}.");
-            }
             value = Clamp(defaultValue);
         }
 
@@ -40,12 +35,7 @@ namespace BepInEx.Configuration
             }
             set
             {
-                T clamped = Clamp(value);
-                if (EqualityComparer<T>.Default.Equals(this.value, clamped))
-                {
-                    return;
-                }
-                this.value = clamped;
+                this.value = Clamp(value);
                 file.EntryChanged();
             }
         }
@@ -54,13 +44,10 @@ namespace BepInEx.Configuration
 
         string IConfigEntry.Text => ConfigText.Write(value);
 
-        // Takes the file's text for this key; text that does not parse leaves the default.
+        // Takes the file's text for this key.
         internal void Read(string text)
         {
-            if (ConfigText.TryRead(text, typeof(T), out object read))
-            {
-                value = Clamp((T)read);
-            }
+            value = Clamp((T)ConfigText.Read(text, typeof(T)));
         }
 
         private T Clamp(T v)
@@ -69,75 +56,42 @@ namespace BepInEx.Configuration
         }
     }
 
+    // bool, int, float, string, enums and KeyboardShortcut: the types the plug-in binds.
     internal static class ConfigText
     {
-        internal static bool Supports(Type type)
-        {
-            return type == typeof(bool) || type == typeof(int) || type == typeof(float) || type == typeof(string)
-                || type.IsEnum || type == typeof(KeyboardShortcut);
-        }
-
         internal static string Write(object value)
         {
             switch (value)
             {
                 case bool b:
                     return b ? "true" : "false";
-                case string s:
-                    // One line per setting, so line breaks and backslashes are escaped.
-                    return s.Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\r", "\\r");
                 case IFormattable formattable:
                     // int, float and enums, always with the invariant culture.
                     return formattable.ToString(null, CultureInfo.InvariantCulture);
                 default:
-                    return value?.ToString() ?? "";
+                    return value.ToString();
             }
         }
 
-        internal static bool TryRead(string text, Type type, out object value)
+        internal static object Read(string text, Type type)
         {
-            value = null;
-            if (type == typeof(string))
+            if (type == typeof(bool))
             {
-                value = Unescape(text);
+                return bool.Parse(text);
             }
-            else if (type == typeof(bool) && bool.TryParse(text, out bool b))
+            if (type == typeof(int))
             {
-                value = b;
+                return int.Parse(text, CultureInfo.InvariantCulture);
             }
-            else if (type == typeof(int) && int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i))
+            if (type == typeof(float))
             {
-                value = i;
+                return float.Parse(text, CultureInfo.InvariantCulture);
             }
-            else if (type == typeof(float) && float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float f))
+            if (type == typeof(KeyboardShortcut))
             {
-                value = f;
+                return new KeyboardShortcut((KeyCode)Enum.Parse(typeof(KeyCode), text));
             }
-            else if (type.IsEnum && Enum.TryParse(type, text, true, out object e))
-            {
-                value = e;
-            }
-            else if (type == typeof(KeyboardShortcut) && KeyboardShortcut.TryParse(text, out KeyboardShortcut k))
-            {
-                value = k;
-            }
-            return value != null;
-        }
-
-        private static string Unescape(string text)
-        {
-            var result = new StringBuilder(text.Length);
-            for (int i = 0; i < text.Length; i++)
-            {
-                char c = text[i];
-                if (c == '\\' && i + 1 < text.Length)
-                {
-                    char next = text[++i];
-                    c = next == 'n' ? '\n' : next == 'r' ? '\r' : next;
-                }
-                result.Append(c);
-            }
-            return result.ToString();
+            return type.IsEnum ? Enum.Parse(type, text) : text;
         }
     }
 }

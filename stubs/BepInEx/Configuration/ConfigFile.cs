@@ -1,7 +1,6 @@
 // Stand-in for BepInEx's config file: a real text file of "[Section]", "## description" and
 // "Key = Value" lines. Values the file holds for keys nobody has bound (yet) are kept and written
 // back until bound or removed.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -16,15 +15,15 @@ namespace BepInEx.Configuration
         private readonly Dictionary<ConfigDefinition, IConfigEntry> entries = new Dictionary<ConfigDefinition, IConfigEntry>();
         private readonly Dictionary<ConfigDefinition, string> unbound = new Dictionary<ConfigDefinition, string>();
 
-        // Host: tests may open a config file of their own (BaseUnityPlugin makes the plug-in's).
-        public ConfigFile(string configPath, bool saveOnInit)
+        // BaseUnityPlugin makes the plug-in's; a new file is written at once.
+        internal ConfigFile(string configPath)
         {
-            ConfigFilePath = Path.GetFullPath(configPath);
+            ConfigFilePath = configPath;
             if (File.Exists(ConfigFilePath))
             {
                 Load();
             }
-            else if (saveOnInit)
+            else
             {
                 Save();
             }
@@ -47,16 +46,6 @@ namespace BepInEx.Configuration
         // Answers the file's value for the key if it has one, else the default.
         public ConfigEntry<T> Bind<T>(ConfigDefinition configDefinition, T defaultValue, ConfigDescription configDescription = null)
         {
-            if (!ConfigText.Supports(typeof(T)))
-            {
-                throw new ArgumentException($"A setting of {typeof(T)} can not be stored in a config file.");
-            }
-            if (entries.TryGetValue(configDefinition, out IConfigEntry bound))
-            {
-                return bound as ConfigEntry<T>
-                    ?? throw new ArgumentException($"[{configDefinition.Section}] {configDefinition.Key} is already bound with another type.");
-            }
-
             var entry = new ConfigEntry<T>(this, defaultValue, configDescription);
             if (unbound.TryGetValue(configDefinition, out string text))
             {
@@ -76,11 +65,11 @@ namespace BepInEx.Configuration
         }
 
         // Drops the entry (or the file's unbound value), so the next Save leaves it out.
-        public bool Remove(ConfigDefinition key)
+        public void Remove(ConfigDefinition key)
         {
-            bool removed = entries.Remove(key) | unbound.Remove(key);
+            entries.Remove(key);
+            unbound.Remove(key);
             order.Remove(key);
-            return removed;
         }
 
         public void Save()
@@ -94,10 +83,7 @@ namespace BepInEx.Configuration
                     string value;
                     if (entries.TryGetValue(definition, out IConfigEntry entry))
                     {
-                        foreach (string line in entry.Description.Split('\n'))
-                        {
-                            text.Append("## ").AppendLine(line.TrimEnd('\r'));
-                        }
+                        text.Append("## ").AppendLine(entry.Description);
                         value = entry.Text;
                     }
                     else
@@ -107,7 +93,6 @@ namespace BepInEx.Configuration
                     text.Append(definition.Key).Append(" = ").AppendLine(value).AppendLine();
                 }
             }
-            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
             File.WriteAllText(ConfigFilePath, text.ToString());
         }
 
@@ -127,7 +112,7 @@ namespace BepInEx.Configuration
                 string line = raw.Trim();
                 if (line.StartsWith("[") && line.EndsWith("]"))
                 {
-                    section = line.Substring(1, line.Length - 2).Trim();
+                    section = line.Substring(1, line.Length - 2);
                     continue;
                 }
                 int equals = line.IndexOf('=');
@@ -136,10 +121,7 @@ namespace BepInEx.Configuration
                     continue;
                 }
                 var definition = new ConfigDefinition(section, line.Substring(0, equals).Trim());
-                if (!unbound.ContainsKey(definition))
-                {
-                    order.Add(definition);
-                }
+                order.Add(definition);
                 unbound[definition] = line.Substring(equals + 1).Trim();
             }
         }

@@ -1,5 +1,4 @@
 // Stand-in for BepInEx's key binding: one main key, down in the frame the engine's input says so.
-using System;
 using UnityEngine;
 
 namespace BepInEx.Configuration
@@ -22,13 +21,6 @@ namespace BepInEx.Configuration
         public override string ToString()
         {
             return mainKey.ToString();
-        }
-
-        internal static bool TryParse(string text, out KeyboardShortcut shortcut)
-        {
-            bool ok = Enum.TryParse(text, true, out KeyCode key);
-            shortcut = new KeyboardShortcut(key);
-            return ok;
         }
     }
 }

@@ -1,10 +1,9 @@
-// Stand-in for MonoMod's method hook, done with Harmony: calls to `from` run `to`, whose first
-// parameter is a delegate to the original, followed by the instance and the arguments. Dispose
-// undoes it.
+// Stand-in for MonoMod's method hook, done with Harmony: calls to `from` (an instance method) run
+// `to`, whose first parameter is a delegate to the original, followed by the instance and the
+// arguments. Dispose undoes it.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using HarmonyLib;
 
 namespace MonoMod.RuntimeDetour
@@ -34,38 +33,23 @@ namespace MonoMod.RuntimeDetour
 
         public void Dispose()
         {
-            if (active.Remove(from.MethodHandle))
-            {
-                harmony.Unpatch(from, HarmonyPatchType.Prefix, harmony.Id);
-            }
+            active.Remove(from.MethodHandle);
+            harmony.Unpatch(from, HarmonyPatchType.Prefix, harmony.Id);
         }
 
         // Answers false (skip the original body) when it ran the hook's target instead.
         private static bool Prefix(MethodBase __originalMethod, object __instance, object[] __args, ref object __result)
         {
-            if (inHook || !active.TryGetValue(__originalMethod.MethodHandle, out Hook hook))
+            if (inHook)
             {
                 return true;
             }
-            var arguments = new List<object> { hook.orig };
-            if (!hook.from.IsStatic)
-            {
-                arguments.Add(__instance);
-            }
+            Hook hook = active[__originalMethod.MethodHandle];
+            var arguments = new List<object> { hook.orig, __instance };
             arguments.AddRange(__args);
             inHook = true;
-            try
-            {
-                __result = hook.to.Invoke(null, arguments.ToArray());
-            }
-            catch (TargetInvocationException e)
-            {
-                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-            }
-            finally
-            {
-                inHook = false;
-            }
+            __result = hook.to.Invoke(null, arguments.ToArray());
+            inHook = false;
             return false;
         }
     }
