@@ -61,6 +61,11 @@ namespace FakeFriend.Tests
             StubEngine.Wait(1.1f);
         }
 
+        /// <summary>How many items of this tier the inventory holds.</summary>
+        public static int TierCount(Inventory inventory, ItemTier tier) =>
+            Enumerable.Range(0, ItemCatalog.itemCount).Select(i => (ItemIndex)i)
+                .Where(i => ItemCatalog.GetItemDef(i).tier == tier).Sum(inventory.GetItemCountPermanent);
+
         public static ScreenRecord.Item Drawn(string text) =>
             ScreenRecord.Items.FirstOrDefault(i => i.Text != null && Regex.Replace(i.Text, "<[^>]*>", "").Trim() == text);
 

@@ -179,8 +179,8 @@ namespace FakeFriend.Tests
                 StubEngine.Wait(0.6f);
 
                 Assert.Equal(new[] { 2, 1, 0 }, new[] { "Syringe", "Missile", "Pearl" }.Select(n => copy.GetItemCountPermanent(ItemCatalog.FindItemIndex(n))));
-                Assert.Equal(new[] { 2, 1, 0 }, new[] { ItemTier.Tier1, ItemTier.Tier2, ItemTier.Boss }.Select(t => TierCount(random, t)));
-                Assert.Equal(0, Enum.GetValues(typeof(ItemTier)).Cast<ItemTier>().Sum(t => TierCount(none, t)));
+                Assert.Equal(new[] { 2, 1, 0 }, new[] { ItemTier.Tier1, ItemTier.Tier2, ItemTier.Boss }.Select(t => Host.TierCount(random, t)));
+                Assert.Equal(0, Enum.GetValues(typeof(ItemTier)).Cast<ItemTier>().Sum(t => Host.TierCount(none, t)));
 
                 host.RemoveItemPermanent(ItemCatalog.FindItemIndex("Syringe"));
                 StubEngine.Wait(0.6f);
@@ -380,10 +380,6 @@ namespace FakeFriend.Tests
 
         private static object StaticEvent(Type type, string name) =>
             type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
-        private static int TierCount(Inventory inventory, ItemTier tier) =>
-            Enumerable.Range(0, ItemCatalog.itemCount).Select(i => (ItemIndex)i)
-                .Where(i => ItemCatalog.GetItemDef(i).tier == tier).Sum(inventory.GetItemCountPermanent);
 
         private static void AssertHuntressOverrides(CharacterBody body)
         {

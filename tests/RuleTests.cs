@@ -160,23 +160,23 @@ namespace FakeFriend.Tests
                 Give(mine, "Hoof", 3);
                 Give(mine, "Pearl", 1);
                 StubEngine.Wait(0.6f);
-                Assert.Equal((3, 3, 0), (Count(its, "Crowbar"), Tier(its, ItemTier.Tier1), Tier(its, ItemTier.Boss)));
+                Assert.Equal((3, 3, 0), (Count(its, "Crowbar"), Host.TierCount(its, ItemTier.Tier1), Host.TierCount(its, ItemTier.Boss)));
                 Give(mine, "Hoof", 2);
                 StubEngine.Wait(0.6f);
-                Assert.Equal(5, Tier(its, ItemTier.Tier1));
+                Assert.Equal(5, Host.TierCount(its, ItemTier.Tier1));
 
                 // A dip shorter than 5 s still counts as matched, so getting the items back draws nothing.
                 Take(mine, "Hoof", 4);
                 StubEngine.Wait(4.5f);
                 Give(mine, "Hoof", 4);
                 StubEngine.Wait(1f);
-                Assert.Equal(5, Tier(its, ItemTier.Tier1));
+                Assert.Equal(5, Host.TierCount(its, ItemTier.Tier1));
 
                 Take(mine, "Hoof", 4);
                 StubEngine.Wait(6f);
                 Give(mine, "Hoof", 1);
                 StubEngine.Wait(0.6f);
-                Assert.Equal(6, Tier(its, ItemTier.Tier1));
+                Assert.Equal(6, Host.TierCount(its, ItemTier.Tier1));
             }
         }
 
@@ -196,10 +196,10 @@ namespace FakeFriend.Tests
 
                 BotSettings.Slots[0].Items.Value = ItemMode.RandomSameTier;
                 StubEngine.Wait(0.6f);
-                Assert.Equal(0, Tier(its, ItemTier.Tier1));
+                Assert.Equal(0, Host.TierCount(its, ItemTier.Tier1));
                 Give(mine, "Hoof", 1);
                 StubEngine.Wait(0.6f);
-                Assert.Equal(1, Tier(its, ItemTier.Tier1));
+                Assert.Equal(1, Host.TierCount(its, ItemTier.Tier1));
             }
         }
 
@@ -460,15 +460,5 @@ namespace FakeFriend.Tests
 
         private static int Count(Inventory inventory, string item) =>
             inventory.GetItemCountPermanent(ItemCatalog.FindItemIndex(item));
-
-        private static int Tier(Inventory inventory, ItemTier tier)
-        {
-            int total = 0;
-            for (ItemIndex i = 0; (int)i < ItemCatalog.itemCount; i++)
-            {
-                total += ItemCatalog.GetItemDef(i).tier == tier ? inventory.GetItemCountPermanent(i) : 0;
-            }
-            return total;
-        }
     }
 }
