@@ -71,10 +71,9 @@ namespace FakeFriend
                 matched.Clear();
                 lowerSince.Clear();
 
-                // Only a switch from None credits the owner. Coming from CopyHost, matched stays
-                // empty, so the whole owner inventory is drawn again at random on top of the
-                // copied items.
-                if (mode == ItemMode.RandomSameTier && lastMode == ItemMode.None)
+                // A switch from None or from CopyHost credits the owner, so items copied before
+                // are not drawn again at random on top of them.
+                if (mode == ItemMode.RandomSameTier)
                 {
                     //Turning random items on credits what the owner already carries, so only growth
                     //in the owner's items draws anything new.

@@ -187,6 +187,12 @@ namespace FakeFriend
             master = null;
 
             Spawn(BotManager.FindHostMaster(), leader, old.inventory, at);
+            if (!master)
+            {
+                // No new master took over the inventory, so the old one stays.
+                master = old;
+                return;
+            }
             Destroy(old, effect: false);
         }
 

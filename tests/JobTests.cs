@@ -185,6 +185,11 @@ namespace FakeFriend.Tests
                 host.RemoveItemPermanent(ItemCatalog.FindItemIndex("Syringe"));
                 StubEngine.Wait(0.6f);
                 Assert.Equal(1, copy.GetItemCountPermanent(ItemCatalog.FindItemIndex("Syringe")));
+
+                // Copied items count as matched after a switch to random, so nothing is drawn on top.
+                BotSettings.Slots[0].Items.Value = ItemMode.RandomSameTier;
+                StubEngine.Wait(0.6f);
+                Assert.Equal(new[] { 1, 1 }, new[] { ItemTier.Tier1, ItemTier.Tier2 }.Select(t => Host.TierCount(copy, t)));
             }
         }
 
