@@ -17,7 +17,7 @@ namespace FakeFriend
 
         internal static ManualLogSource Log;
 
-        private BotManager bot;
+        private BotManager manager;
         private BotPanel panel;
         private Hook isUIFocusedHook;
         private string lastError;
@@ -26,9 +26,9 @@ namespace FakeFriend
         {
             Log = Logger;
             BotSettings.Bind(Config);
-            bot = new BotManager();
-            bot.Hook();
-            panel = new BotPanel(bot);
+            manager = new BotManager();
+            manager.Hook();
+            panel = new BotPanel(manager);
 
             // While the menu captures input, report the local user as UI focused
             // so the own survivor stops reading mouse and keyboard.
@@ -41,7 +41,7 @@ namespace FakeFriend
         private void OnDestroy()
         {
             isUIFocusedHook?.Dispose();
-            bot.Unhook();
+            manager.Unhook();
             panel.Destroy();
         }
 
@@ -60,7 +60,7 @@ namespace FakeFriend
             // fault on every physics tick does not flood the log.
             try
             {
-                bot.FixedUpdate();
+                manager.FixedUpdate();
             }
             catch (Exception e)
             {

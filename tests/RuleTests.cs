@@ -436,7 +436,7 @@ namespace FakeFriend.Tests
         }
 
         private static FakeBot BotOf(Host host, int index) =>
-            ((BotManager)typeof(FakeFriendPlugin).GetField("bot", BindingFlags.NonPublic | BindingFlags.Instance)
+            ((BotManager)typeof(FakeFriendPlugin).GetField("manager", BindingFlags.NonPublic | BindingFlags.Instance)
                 .GetValue(host.Loader.GetComponent<FakeFriendPlugin>())).Bots[index];
 
         private static CharacterMaster NewMaster(string prefab) =>
