@@ -17,7 +17,7 @@ namespace FakeFriend
 
         public BotManager()
         {
-            Bots = new FakeBot[4];
+            Bots = new FakeBot[BotSettings.MaxBots];
             for (int i = 0; i < Bots.Length; i++)
             {
                 Bots[i] = new FakeBot(BotSettings.Slots[i]);
