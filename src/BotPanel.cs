@@ -82,11 +82,11 @@ namespace FakeFriend
         private static bool IsHost => NetworkServer.active || !NetworkClient.active;
 
         private bool ButtonVisible => IsHost &&
-            (inLobby || (bool)Run.instance && (open || PauseScreenController.instancesList.Count > 0));
+            (inLobby || Run.instance && (open || PauseScreenController.instancesList.Count > 0));
 
         public void OnKey()
         {
-            if (inLobby || (bool)Run.instance)
+            if (inLobby || Run.instance)
                 Toggle();
         }
 
@@ -101,7 +101,7 @@ namespace FakeFriend
             // never be raised or lowered twice.
             if (open) return;
             open = true;
-            openedInRun = (bool)Run.instance;
+            openedInRun = Run.instance;
             positioned = false;
             if (openedInRun)
             {
@@ -236,7 +236,7 @@ namespace FakeFriend
             {
                 survivors = new List<SurvivorIcon>();
                 foreach (SurvivorDef def in SurvivorCatalog.orderedSurvivorDefs)
-                    if ((bool)def && !def.hidden && BotSettings.IsUsable(def))
+                    if (def && !def.hidden && BotSettings.IsUsable(def))
                     {
                         SurvivorIcon icon = MakeSurvivorIcon(def);
                         survivors.Add(icon);

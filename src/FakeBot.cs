@@ -100,7 +100,7 @@ namespace FakeFriend
                 // restarts from zero otherwise. With index 2, for example, the bot spawns after 1
                 // + 2·0.35 = 1.7 s of readiness.
                 readyTimer = hostReady ? readyTimer + deltaTime : 0f;
-                if (readyTimer >= SpawnDelay + (float)Slot.Index * SpawnStagger)
+                if (readyTimer >= SpawnDelay + Slot.Index * SpawnStagger)
                 {
                     readyTimer = 0f;
                     items.Reset();
