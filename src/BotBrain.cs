@@ -62,8 +62,7 @@ namespace FakeFriend
             //Anyone in the fight stays a target while inside this window.
             baseAi.enemyAttentionDuration = 5f;
 
-            var scanState = new SerializableEntityStateType(typeof(Wander));
-            baseAi.scanState = scanState;
+            baseAi.scanState = new SerializableEntityStateType(typeof(Wander));
 
             var drivers = new List<AISkillDriver>();
 
