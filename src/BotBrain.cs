@@ -162,12 +162,12 @@ namespace FakeFriend
                 return;
             }
 
-            var model = field.GetValue(overrides) as RoR2.Skills.SkillDef;
+            var skill = field.GetValue(overrides) as RoR2.Skills.SkillDef;
             // The null check and the Unity truthiness check both run, so a destroyed SkillDef is
             // skipped as well.
-            if (model != null && model)
+            if (skill != null && skill)
             {
-                slot.SetSkillOverride(body.gameObject, model, GenericSkill.SkillOverridePriority.Replacement);
+                slot.SetSkillOverride(body.gameObject, skill, GenericSkill.SkillOverridePriority.Replacement);
             }
         }
 

@@ -157,7 +157,7 @@ namespace FakeFriend
             }
 
             CharacterBody best = null;
-            float dist = float.PositiveInfinity;
+            float bestDistance = float.PositiveInfinity;
             foreach (PlayerCharacterMasterController controller in PlayerCharacterMasterController.instances)
             {
                 // Disconnected players are skipped even if their body is still alive.
@@ -171,10 +171,10 @@ namespace FakeFriend
                 // Squared distance avoids the root, and the order is unchanged. With no bot every
                 // distance is 0, so the first living player wins.
                 float distance = bot ? (body.corePosition - bot.corePosition).sqrMagnitude : 0f;
-                if (distance < dist)
+                if (distance < bestDistance)
                 {
                     best = body;
-                    dist = distance;
+                    bestDistance = distance;
                 }
             }
 

@@ -40,9 +40,9 @@ namespace FakeFriend.AI
                         helpers[((SkillHelperSurvivor)attr).BodyPrefabName] = type;
             }
             // A null name is looked up as the empty string. An unknown name returns null.
-            if (!helpers.TryGetValue(bodyPrefabName ?? "", out var type2)) return null;
+            if (!helpers.TryGetValue(bodyPrefabName ?? "", out var helperType)) return null;
             // Each call makes a new helper, so each bot gets its own state.
-            return (AiSkillHelper)Activator.CreateInstance(type2);
+            return (AiSkillHelper)Activator.CreateInstance(helperType);
         }
 
         public static bool Has(string bodyPrefabName)
@@ -83,13 +83,13 @@ namespace FakeFriend.AI
         {
             // Runs only on the server and only while the body is alive.
             if (!NetworkServer.active || !master || !ai) return;
-            var b = master.GetBody();
-            if (!b || !b.healthComponent || !b.healthComponent.alive) return;
+            var currentBody = master.GetBody();
+            if (!currentBody || !currentBody.healthComponent || !currentBody.healthComponent.alive) return;
 
             // Fires once per new body, before the helper's step runs.
-            if (body != b)
+            if (body != currentBody)
             {
-                body = b;
+                body = currentBody;
                 skillHelper?.OnBodyChange();
             }
 
