@@ -159,7 +159,7 @@ namespace FakeFriend
 
             // A radius of half the size turns the rounded square into a full circle. It is white
             // so GUI.color tints it.
-            circle = Generate(32, 16, (d, coverage) => new Color(1, 1, 1, coverage));
+            circle = Generate(32, 16, (outside, coverage) => new Color(1, 1, 1, coverage));
         }
 
         /// <summary>Draws a filled rounded rect. The style is cached per radius.</summary>
@@ -265,23 +265,23 @@ namespace FakeFriend
         static Texture2D Generate(int size, int radius, Func<float, float, Color> shade)
         {
             // The shape is centered, and its straight edges reach the texture's sides.
-            float c = size / 2f;
+            float center = size / 2f;
             // Clamp keeps bilinear sampling from bleeding in the opposite edge when the texture is
             // stretched.
             var tex = new Texture2D(size, size, TextureFormat.RGBA32, false) { hideFlags = HideFlags.HideAndDontSave, filterMode = FilterMode.Bilinear, wrapMode = TextureWrapMode.Clamp };
             var pixels = new Color[size * size];
-            for (int x = 0; x < size; x++)
+            for (int y = 0; y < size; y++)
             {
-                for (int y = 0; y < size; y++)
+                for (int x = 0; x < size; x++)
                 {
                     // Signed distance to the rounded square: negative inside, zero on the edge,
-                    // positive outside. The shape is symmetric, so each axis may come from x or y.
-                    float dx = Mathf.Abs(y + 0.5f - c) - (c - radius);
-                    float dy = Mathf.Abs(x + 0.5f - c) - (c - radius);
-                    float ex = new Vector2(Mathf.Max(dx, 0), Mathf.Max(dy, 0)).magnitude + Mathf.Min(Mathf.Max(dx, dy), 0) - radius;
+                    // positive outside.
+                    float dx = Mathf.Abs(x + 0.5f - center) - (center - radius);
+                    float dy = Mathf.Abs(y + 0.5f - center) - (center - radius);
+                    float distance = new Vector2(Mathf.Max(dx, 0), Mathf.Max(dy, 0)).magnitude + Mathf.Min(Mathf.Max(dx, dy), 0) - radius;
                     // Coverage is 1 at distance -0.5 or less and 0 at 0.5 or more, giving a 1 px
-                    // soft edge. x picks the row and y the column.
-                    pixels[x * size + y] = shade(ex, Mathf.Clamp01(0.5f - ex));
+                    // soft edge.
+                    pixels[y * size + x] = shade(distance, Mathf.Clamp01(0.5f - distance));
                 }
             }
             tex.SetPixels(pixels);
