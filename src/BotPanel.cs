@@ -618,11 +618,10 @@ namespace FakeFriend
 
         private void DrawBotTab(Rect rect, BotSlot slot, bool hover)
         {
-            // This local hides the selected field; the field is reached through this.
-            bool selected = slot.Index == this.selected;
-            Color fill = selected ? Styles.CardBg : hover ? Styles.CellHover : Styles.CellBg;
+            bool isSelected = slot.Index == selected;
+            Color fill = isSelected ? Styles.CardBg : hover ? Styles.CellHover : Styles.CellBg;
             Styles.Fill(rect, 10, fill);
-            if (selected) Styles.Ring(rect, 10, Styles.Accent);
+            if (isSelected) Styles.Ring(rect, 10, Styles.Accent);
 
             SurvivorIcon survivor = views[slot.Index].Icon;
             Rect badge = new Rect(rect.x + 8f, rect.y + 8f, ButtonHeight, ButtonHeight);
